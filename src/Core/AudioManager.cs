@@ -1,6 +1,5 @@
 using System;
 using Project.Creature;
-using Project.Extraction;
 using Project.Interaction;
 using Project.Player;
 using Project.Tasks;

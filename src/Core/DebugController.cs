@@ -47,6 +47,30 @@ namespace Project.Core
 
         private void Update()
         {
+            if (Input.GetKeyDown(toggleDebugKey))
+            {
+                showDebugPanels = !showDebugPanels;
+            }
+
+            if (Input.GetKeyDown(timeSpeedKey) && TimeManager.Instance != null)
+            {
+                // Steps through the speeds and wraps back to 1x after the fastest.
+                timeSpeedIndex = (timeSpeedIndex + 1) % TimeSpeeds.Length;
+                TimeManager.Instance.DebugTimeMultiplier = TimeSpeeds[timeSpeedIndex];
+                Debug.Log($"[DEBUG] Shift clock speed {TimeSpeeds[timeSpeedIndex]}x");
+            }
+        }
+
+        private void OnGUI()
+        {
+            // The current clock speed is shown only while it differs from 1x.
+            if (timeSpeedIndex == 0) return;
+            if (speedStyle == null)
+            {
+                speedStyle = new GUIStyle(GUI.skin.label) { fontSize = 18, fontStyle = FontStyle.Bold, alignment = TextAnchor.UpperRight };
+                speedStyle.normal.textColor = new Color(1f, 0.75f, 0.30f);
+            }
+            GUI.Label(new Rect(Screen.width - 210f, 10f, 200f, 30f), $"CLOCK {TimeSpeeds[timeSpeedIndex]}x", speedStyle);
         }
 
     }

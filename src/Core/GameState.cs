@@ -11,6 +11,7 @@ namespace Project.Core
         ShiftEnded,
         GameOver,
         Paused,
-        Cutscene
+        Cutscene,
+        MainMenu
     }
 }

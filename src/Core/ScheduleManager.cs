@@ -481,7 +481,7 @@ namespace Project.Core
         {
             if (TaskManager.Instance == null) return;
 
-            if (entry.TaskType == ScheduleTaskType.CaveFeeding)
+            if (entry.TaskType == ScheduleTaskType.Feeding)
             {
                 TaskManager.Instance.TriggerFeedingTask();
             }
@@ -495,8 +495,8 @@ namespace Project.Core
         {
             switch (entry.EncounterType)
             {
-                case ScheduleEncounterType.BroodmotherAmbush:
-                case ScheduleEncounterType.StalkingDirector:
+                case ScheduleEncounterType.DoorAmbush:
+                case ScheduleEncounterType.DirectAttack:
                     // Both encounter types currently arm the same random ambush.
                     CreatureEncounterManager.Instance?.ArmRandomAmbush();
                     break;

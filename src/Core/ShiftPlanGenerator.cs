@@ -309,7 +309,7 @@ namespace Project.Core
                 {
                     // Identity-check entries are skipped because the arrival entries above replace
                     // them.
-                    if (entry == null || entry.EventType == GameState.IdentityCheck)
+                    if (entry == null || entry.EventType == ScheduleEventType.NPCArrival)
                     {
                         continue;
                     }

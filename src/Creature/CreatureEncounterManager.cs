@@ -447,7 +447,10 @@ namespace Project.Creature
 
             Transform inside = checkpoint != null ? checkpoint.InsideWaypoint : null;
             if (inside != null)
+            {
+                creature.OnReachedRestrictedArea += HandleCreatureReachedRestrictedArea;
                 creature.BeginInfiltration(inside);
+            }
             else
                 creature.StartRoaming();
 

@@ -73,8 +73,8 @@ namespace Project.Data
         }
 
         public static IDCardData Create(string name, string id, string dept, string date, Color photoColor,
-            int photoSeed, string gender, string age, string birthYear, string height,
-            string skinTone, string eyeColor, string hairColor, string distinguishingFeature)
+            int photoSeed, string gender = null, string age = null, string birthYear = null, string height = null,
+            string skinTone = null, string eyeColor = null, string hairColor = null, string distinguishingFeature = null)
         {
             // The initializer runs after the constructor and fills the fields the constructor has
             // no parameters for.

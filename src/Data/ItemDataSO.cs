@@ -20,7 +20,7 @@ namespace Project.Data
         [SerializeField] private string itemName = "Item Name";
 
         [Tooltip("Core gameplay type of the item.")]
-        [SerializeField] private ItemType itemType = ItemType.Generic;
+        [SerializeField] private ItemType itemType = ItemType.None;
 
         [Header("Visual & Prefab References")]
         [Tooltip("3D world prefab spawned when this item is dropped onto the floor.")]

@@ -23,7 +23,7 @@ namespace Project.Data
         [SerializeField] private ScheduleEventType eventType = ScheduleEventType.NPCArrival;
 
         [Header("NPC Event Configuration")]
-        [SerializeField] private ScheduleNPCType npcType = ScheduleNPCType.Generic;
+        [SerializeField] private ScheduleNPCType npcType = ScheduleNPCType.NormalPerson;
 
         [SerializeField]
         private IDCardData customCardData = new IDCardData();
@@ -40,9 +40,9 @@ namespace Project.Data
         [Range(0, 59)] [SerializeField] private int departureMinute;
 
         [Header("Task & Encounter Configuration")]
-        [SerializeField] private ScheduleTaskType taskType = ScheduleTaskType.WalkInside;
+        [SerializeField] private ScheduleTaskType taskType = ScheduleTaskType.Feeding;
 
-        [SerializeField] private ScheduleEncounterType encounterType = ScheduleEncounterType.NormalArrival;
+        [SerializeField] private ScheduleEncounterType encounterType = ScheduleEncounterType.DirectAttack;
 
         /// <summary>Runtime flag: whether this event has been executed for the current shift. NOT serialized.</summary>
         [NonSerialized] public bool hasTriggered;

@@ -4,6 +4,7 @@ using Project.NPC;
 using Project.Scientist;
 using Project.Creature;
 using Project.Data;
+using Project.Core;
 
 namespace Project.Sandbox
 {
@@ -208,55 +209,67 @@ namespace Project.Sandbox
             {
                 case 0: // Case 1: Normal Employee
                     return new IDCardData(
-                        employeeName: "Marcus Vance",
-                        idNumber: "MNT-401",
-                        department: "Maintenance",
-                        clearanceLevel: "Day 1",
-                        securityStampColor: Color.blue
+                        name: "Marcus Vance",
+                        id: "MNT-401",
+                        dept: "Maintenance",
+                        date: "Day 1",
+                        photoColor: Color.blue
                     );
 
                 case 1: // Case 2: Same employee with a different ID number
                     return new IDCardData(
-                        employeeName: "Marcus Vance",
-                        idNumber: "MNT-999",
-                        department: "Maintenance",
-                        clearanceLevel: "Day 1",
-                        securityStampColor: Color.blue
+                        name: "Marcus Vance",
+                        id: "MNT-999",
+                        dept: "Maintenance",
+                        date: "Day 1",
+                        photoColor: Color.blue
                     );
 
                 case 2: // Case 3: Stolen ID / mismatched name
                     return new IDCardData(
-                        employeeName: "Travis Scott",
-                        idNumber: "MNT-401",
-                        department: "Maintenance",
-                        clearanceLevel: "Day 1",
-                        securityStampColor: Color.blue
+                        name: "Travis Scott",
+                        id: "MNT-401",
+                        dept: "Maintenance",
+                        date: "Day 1",
+                        photoColor: Color.blue
                     );
 
                 case 3: // Case 4: Logistics employee with red stamp
                     return new IDCardData(
-                        employeeName: "Elena Rostova",
-                        idNumber: "LOG-108",
-                        department: "Logistics",
-                        clearanceLevel: "Day 1",
-                        securityStampColor: Color.red
+                        name: "Elena Rostova",
+                        id: "LOG-108",
+                        dept: "Logistics",
+                        date: "Day 1",
+                        photoColor: Color.red
                     );
 
                 // Any index outside 0..3, negatives included, lands here and gets a placeholder
                 // identity instead of an error.
                 default:
                     return new IDCardData(
-                        employeeName: "Unknown Subject",
-                        idNumber: "XXX-000",
-                        department: "Unknown",
-                        clearanceLevel: "Day 1",
-                        securityStampColor: Color.black
+                        name: "Unknown Subject",
+                        id: "XXX-000",
+                        dept: "Unknown",
+                        date: "Day 1",
+                        photoColor: Color.black
                     );
             }
         }
 
         private void OnGUI()
         {
+            if (DebugController.Instance == null || !DebugController.Instance.ShowDebugPanels) return;
+
+            GUILayout.BeginArea(new Rect(10f, 130f, 300f, 260f), GUI.skin.box);
+            GUILayout.Label("<b>CHECKPOINT SPAWNER</b>");
+            for (int i = 0; i < 4; i++)
+            {
+                if (GUILayout.Button($"Spawn Test NPC {i + 1}")) SpawnTestNPC(i);
+            }
+            if (GUILayout.Button("Spawn Test Scientist")) SpawnTestScientist();
+            if (GUILayout.Button("Spawn Test Skinwalker")) SpawnTestSkinwalker();
+            GUILayout.Label(lastEvaluationLog);
+            GUILayout.EndArea();
         }
     }
 }

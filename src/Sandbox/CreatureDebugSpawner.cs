@@ -1,6 +1,7 @@
 using UnityEngine;
 using Project.Creature;
 using Project.Interaction;
+using Project.Core;
 
 namespace Project.Sandbox
 {
@@ -109,6 +110,16 @@ namespace Project.Sandbox
 
         private void OnGUI()
         {
+            if (DebugController.Instance == null || !DebugController.Instance.ShowDebugPanels) return;
+
+            GUILayout.BeginArea(new Rect(10f, 400f, 300f, 150f), GUI.skin.box);
+            GUILayout.Label("<b>CREATURE SPAWNER</b>");
+            if (GUILayout.Button("Spawn Direct Encounter")) SpawnDirectEncounter();
+            if (GUILayout.Button("Trigger Ambush Test")) TriggerAmbushTest();
+            if (GUILayout.Button("Trigger Infiltration Test")) TriggerInfiltrationTest();
+            if (cachedPlayerHealth != null)
+                GUILayout.Label($"Player HP: {cachedPlayerHealth.CurrentHealth:F0}/{cachedPlayerHealth.MaxHealth:F0}");
+            GUILayout.EndArea();
         }
     }
 }

@@ -7,6 +7,7 @@ using Project.Core;
 using Project.NPC;
 using Project.Scientist;
 using Project.Creature;
+using Project.Data;
 
 namespace Project.Sandbox
 {
@@ -322,6 +323,14 @@ namespace Project.Sandbox
 
         private void OnGUI()
         {
+            if (DebugController.Instance == null || !DebugController.Instance.ShowDebugPanels) return;
+
+            GUILayout.BeginArea(new Rect(10f, 560f, 300f, 150f), GUI.skin.box);
+            GUILayout.Label("<b>INTEGRATION SCENARIO</b>");
+            if (GUILayout.Button("Run Integration Scenario")) StartIntegrationScenario();
+            GUILayout.Label($"Step: {currentStep}");
+            GUILayout.Label(currentObjective);
+            GUILayout.EndArea();
         }
     }
 }

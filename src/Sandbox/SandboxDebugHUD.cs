@@ -33,6 +33,14 @@ namespace Project.Sandbox
 
         private void OnGUI()
         {
+            if (DebugController.Instance == null || !DebugController.Instance.ShowDebugPanels) return;
+
+            GUILayout.BeginArea(new Rect(10f, 10f, 300f, 110f), GUI.skin.box);
+            GUILayout.Label("<b>SANDBOX</b>");
+            GUILayout.Label($"State: {(gameManager != null ? gameManager.CurrentState.ToString() : "-")}");
+            GUILayout.Label($"Night: {(dayManager != null ? dayManager.CurrentDay.ToString() : "-")}   Shift active: {(dayManager != null && dayManager.IsShiftActive)}");
+            GUILayout.Label($"Clock: {(timeManager != null ? timeManager.FormattedTime : "--:--")}   Running: {(timeManager != null && timeManager.IsRunning)}");
+            GUILayout.EndArea();
         }
     }
 }

@@ -1715,7 +1715,7 @@ namespace Project.UI
                         : entry.CustomCardData?.EmployeeName;
                     return $"Entry: {name}";
                 case ScheduleEventType.FacilityTask:
-                    return entry.TaskType == GameTaskType.GeneratorFailure
+                    return entry.TaskType == ScheduleTaskType.GeneratorFailure
                         ? "<color=#ff5544>Generator failure</color>"
                         : "Feeding order";
                 default:

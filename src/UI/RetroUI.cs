@@ -68,7 +68,7 @@ namespace Project.UI
             selected = 0;
         }
 
-        public Item Add(string text, Action onSubmit, Func<bool> isEnabled = null, Action<int> onAdjust = null)
+        public Item Add(string text, Action onSubmit = null, Func<bool> isEnabled = null, Action<int> onAdjust = null)
         {
             var label = RetroUI.CreateText("Item_" + items.Count, container, font, fontSize, NormalColor, TextAnchor.MiddleLeft);
             label.raycastTarget = true;
