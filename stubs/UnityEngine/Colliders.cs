@@ -67,7 +67,7 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        internal static readonly HashSet<Collider> All = new HashSet<Collider>();
+        internal static readonly List<Collider> All = new List<Collider>();
 
         public Collider() { All.Add(this); }
 

@@ -111,7 +111,7 @@ namespace UnityEngine.AI
 
         public bool SetDestination(Vector3 target)
         {
-            destination = NavMesh.Ground(target, 2f, out Vector3 g) ? g : target;
+            destination = NavMesh.Ground(target, 2f, out Vector3 g) ? g : new Vector3(target.x, nextPosition.y, target.z);
             hasPath = true;
             return true;
         }

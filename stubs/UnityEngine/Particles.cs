@@ -9,7 +9,7 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        float[] keys; // time, value pairs
+        internal float[] keys; // time, value pairs
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve { keys = new[] { timeStart, valueStart, timeEnd, valueEnd } };
@@ -84,7 +84,8 @@ namespace UnityEngine
         }
 
         // Module settings, kept on the system so every copy of a module struct writes through.
-        bool playing, mLoop = true, mPlayOnAwake = true, eOn = true, cOn, sOn, vOn, nOn;
+        internal bool playing;
+        bool mLoop = true, mPlayOnAwake = true, eOn = true, cOn, sOn, vOn, nOn;
         ParticleSystemSimulationSpace mSpace, vSpace;
         MinMaxCurve mLifetime = 5f, mSpeed = 5f, mSize = 1f, mGravity, eRate = 10f, sSize = 1f, vX, vY, vZ, nStrength = 1f, nScroll;
         MinMaxGradient mColor = Color.white, cColor = Color.white;

@@ -28,7 +28,7 @@ namespace UnityEngine
         // Live colliders; forgets destroyed ones.
         internal static List<Collider> Colliders()
         {
-            Collider.All.RemoveWhere(c => c == null);
+            Collider.All.RemoveAll(c => c == null);
             return Collider.All.Where(c => c.Live).ToList();
         }
 

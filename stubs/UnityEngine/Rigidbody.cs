@@ -1,6 +1,7 @@
 // Stand-in for Unity's Rigidbody and joints: only what the game's scripts call. No physics engine:
 // a non-kinematic body falls under gravity as a world-aligned box (its colliders' bounds), stops on
-// solid colliders and slides to rest; it does not rotate. Joints only hold their values.
+// solid colliders and slides to rest; it does not rotate, and bodies under another body (ragdoll
+// limbs) move with it. Joints only hold their values.
 using System;
 using System.Collections.Generic;
 
@@ -71,7 +72,7 @@ namespace UnityEngine
             for (Transform p = transform.parent; p != null; p = p.parent)
             {
                 Rigidbody r = p.GetComponent<Rigidbody>();
-                if (r != null && !r.isKinematic) return;
+                if (r != null && !r.isKinematic) { linearVelocity = angularVelocity = Vector3.zero; resting = true; return; }
             }
             Vector3 v = (linearVelocity + Physics.gravity * dt) / (1f + linearDamping * dt);
             angularVelocity /= 1f + angularDamping * dt;
@@ -83,7 +84,7 @@ namespace UnityEngine
             foreach (Collider c in own) b.Encapsulate(c.bounds);
             Vector3 pc = b.center, reach = new Vector3(MathF.Abs(motion.x), MathF.Abs(motion.y), MathF.Abs(motion.z)) + Vector3.one * 0.1f;
             var near = Physics.Obstacles(transform, new Bounds(pc + motion * 0.5f, b.size + reach), own);
-            var flags = Physics.MoveBox(near, ref pc, b.extents, motion, 0.05f, false);
+            var flags = Physics.MoveBox(near, ref pc, b.extents, motion, MathF.Max(0.05f, b.extents.y), false);
             Vector3 moved = pc - b.center;
             transform.position += moved;
 
