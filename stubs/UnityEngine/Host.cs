@@ -61,6 +61,9 @@ namespace UnityEngine
             SceneManager.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
+            HostInput.Reset();
+            RenderSettings.Reset();
+            Random.Reset();
             Application.persistentDataPath = null;
             fixedAccumulator = 0f;
             Running = true;

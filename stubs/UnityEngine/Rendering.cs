@@ -284,17 +284,32 @@ namespace UnityEngine
         }
     }
 
+    // Each scene load starts from these defaults, as a scene brings its own lighting settings.
     public static class RenderSettings
     {
         public static AmbientMode ambientMode { get; set; }
-        public static Color ambientSkyColor { get; set; } = new Color(0.21f, 0.23f, 0.26f);
+        public static Color ambientSkyColor { get; set; }
         public static Color ambientLight { get => ambientSkyColor; set => ambientSkyColor = value; }
-        public static Color ambientEquatorColor { get; set; } = new Color(0.11f, 0.13f, 0.13f);
-        public static Color ambientGroundColor { get; set; } = new Color(0.05f, 0.04f, 0.03f);
-        public static float ambientIntensity { get; set; } = 1f;
+        public static Color ambientEquatorColor { get; set; }
+        public static Color ambientGroundColor { get; set; }
+        public static float ambientIntensity { get; set; }
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f);
-        public static float fogDensity { get; set; } = 0.01f;
+        public static Color fogColor { get; set; }
+        public static float fogDensity { get; set; }
+
+        static RenderSettings() => Reset();
+
+        internal static void Reset()
+        {
+            ambientMode = default;
+            ambientSkyColor = new Color(0.21f, 0.23f, 0.26f);
+            ambientEquatorColor = new Color(0.11f, 0.13f, 0.13f);
+            ambientGroundColor = new Color(0.05f, 0.04f, 0.03f);
+            ambientIntensity = 1f;
+            fog = false;
+            fogColor = new Color(0.5f, 0.5f, 0.5f);
+            fogDensity = 0.01f;
+        }
     }
 
     public static class QualitySettings

@@ -44,7 +44,11 @@ namespace UnityEngine.SceneManagement
         }
 
         // Makes the new scene active; objects created from here on belong to it.
-        internal static void Open(int index) => active = new Scene { handle = ++handles, index = index };
+        internal static void Open(int index)
+        {
+            active = new Scene { handle = ++handles, index = index };
+            RenderSettings.Reset();
+        }
 
         internal static void RaiseLoaded()
         {

@@ -22,7 +22,8 @@ static class Program
             else scene = args[i];
         }
         Assembly game = Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "Project.dll"));
-        Host.Boot(game, scene, data == null ? null : Path.GetFullPath(data));
+        try { Host.Boot(game, scene, data == null ? null : Path.GetFullPath(data)); }
+        catch (ArgumentException e) { Console.Error.WriteLine(e.Message); return 1; }
         string line;
         while (Host.Running && (line = Console.ReadLine()) != null)
         {
@@ -44,15 +45,18 @@ static class Program
             case "key": HostInput.Tap(Key(arg)); Step(2); break;
             case "hold": HostInput.Hold(Key(arg)); break;
             case "release": HostInput.Release(Key(arg)); break;
-            case "pad": HostInput.Pad(Need(arg, "pad BUTTON")); Step(2); break;
+            case "pad":
+                if (HostInput.Pad(Need(arg, "pad BUTTON"))) Step(2); else Console.WriteLine("pad: unknown button " + arg);
+                break;
             case "mouse":
                 string[] m = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (m.Length != 2) throw new FormatException("usage: mouse DX DY");
                 HostInput.MouseMove(Num(m[0]), Num(m[1])); Step(1); break;
             case "click":
-                if (arg.Length > 0 && HostInput.DescribeScreen().IndexOf(arg, StringComparison.OrdinalIgnoreCase) < 0)
-                    Console.WriteLine("click: nothing labelled " + arg);
-                else { HostInput.Click(arg.Length > 0 ? arg : null); Step(2); }
+                HostInput.Click(arg.Length > 0 ? arg : null);
+                for (int i = 0; i < 10 && HostInput.ClickPending && Host.Running; i++) Host.Step(1);
+                if (arg.Length > 0 && !HostInput.LastClickHit) Console.WriteLine("click: nothing labelled " + arg);
+                Step(1);
                 break;
             case "rclick": HostInput.RightClick(); Step(2); break;
             case "aim": Aim(Find(Need(arg, "aim NAME")), arg); break;
