@@ -74,7 +74,8 @@ namespace UnityEngine
         }
 
         // ---- finding ----
-        static bool Found(Object o, bool inactive) => o switch
+        // As in Unity, objects flagged not to be saved are left out of the scene searches.
+        static bool Found(Object o, bool inactive) => o.hideFlags != HideFlags.HideAndDontSave && o switch
         {
             GameObject g => inactive || g.activeInHierarchy,
             Component c => inactive || c.gameObject.activeInHierarchy,

@@ -170,7 +170,9 @@ static class Program
         CharacterController cc = player.GetComponent<CharacterController>();
         float feet = Floor(p.position + Vector3.up * 0.5f, player) ?? (cc != null ? cc.bounds.min.y : p.position.y);
         float above = p.position.y - feet;
-        dest.y = (Floor(new Vector3(dest.x, p.position.y + 0.5f, dest.z), player) ?? feet) + above;
+        // On another floor the floor is looked for from just above the target's own bottom.
+        float probe = MathF.Abs(b.min.y - feet) < 2f ? p.position.y + 0.5f : b.min.y + 0.5f;
+        dest.y = (Floor(new Vector3(dest.x, probe, dest.z), player) ?? feet) + above;
         bool was = cc != null && cc.enabled;
         if (cc != null) cc.enabled = false;
         p.position = dest;

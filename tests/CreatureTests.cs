@@ -1,0 +1,42 @@
+using Project.Checkpoint;
+using Project.Core;
+using Project.Creature;
+using Project.NPC;
+using Project.Sandbox;
+using UnityEngine;
+using Xunit;
+
+namespace Project.Tests
+{
+    public class CreatureTests : GameTest
+    {
+        [Fact]
+        public void LineAmbushCreatureReachingTheInsideCostsOneError()
+        {
+            Boot("TestScene");
+            Seconds(1f);
+            // The player waits in the basement store, out of the creature's sight.
+            GameObject player = GameObject.FindGameObjectWithTag("Player");
+            player.GetComponent<CharacterController>().enabled = false;
+            player.transform.position = new Vector3(3f, -4.4f, -34f);
+            player.GetComponent<CharacterController>().enabled = true;
+            Object.FindFirstObjectByType<CheckpointDebugSpawner>().SpawnTestSkinwalker();
+            Host.Step(2);
+            NPCController skinwalker = CheckpointManager.Instance.CurrentNPC;
+            Assert.NotNull(skinwalker);
+
+            int errors = 0;
+            ErrorManager.Instance.OnErrorAdded += (amount, total) => errors += amount;
+            CreatureEncounterManager.Instance.LineAmbush(skinwalker, null);
+            Transform inside = CheckpointManager.Instance.InsideWaypoint;
+            CreatureController creature = Object.FindFirstObjectByType<CreatureController>();
+            Assert.NotNull(creature);
+
+            for (int i = 0; i < 60 * 60 && errors == 0; i++) Host.Step(1);
+            Assert.Equal(1, errors);
+            Assert.True(Vector3.Distance(creature.transform.position, inside.position) < 2f);
+            Seconds(5f);
+            Assert.Equal(1, errors);
+        }
+    }
+}
