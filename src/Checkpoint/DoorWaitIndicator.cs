@@ -242,8 +242,9 @@ namespace Project.Checkpoint
             }
 
             EnsureStyle();
-            string who = manager.CurrentNPC != null && manager.CurrentNPC.CardData != null
-                ? manager.CurrentNPC.CardData.EmployeeName
+            var npc = waitingExit ? manager.ExitWaiter : manager.CurrentNPC;
+            string who = npc != null && npc.CardData != null
+                ? npc.CardData.EmployeeName
                 : "Staff";
 
             string message;

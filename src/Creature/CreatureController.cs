@@ -341,6 +341,8 @@ namespace Project.Creature
         {
             if (IsNeutralized) return;
             lastSeenTime = Time.time;
+            if (playerTransform == null) FindPlayer();
+            if (playerTransform != null) lastKnownPlayerPos = playerTransform.position;
             PlayAudio(detectGrowlClip);
             ChangeState(CreatureState.Chasing);
         }

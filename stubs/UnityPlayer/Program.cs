@@ -10,7 +10,7 @@ using UnityEngine;
 
 static class Program
 {
-    const string Usage = "commands: frames N | seconds S | key K | hold K | release K | pad BUTTON | mouse DX DY"
+    const string Usage = "commands: frames N | seconds S | key K | hold K | release K | pad BUTTON | mouse DX DY | scroll N"
         + " | click [LABEL] | rclick | aim NAME | goto NAME | screen | quit";
 
     static int Main(string[] args)
@@ -33,6 +33,7 @@ static class Program
             catch (FormatException e) { Console.WriteLine(w[0] + ": " + e.Message); }
             catch (Exception e) { Console.WriteLine(e); }
         }
+        Application.Quit(); // closing the player saves PlayerPrefs, as Unity does
         return 0;
     }
 
@@ -52,6 +53,7 @@ static class Program
                 string[] m = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (m.Length != 2) throw new FormatException("usage: mouse DX DY");
                 HostInput.MouseMove(Num(m[0]), Num(m[1])); Step(1); break;
+            case "scroll": HostInput.Scroll(Num(Need(arg, "scroll N"))); Step(1); break;
             case "click":
                 HostInput.Click(arg.Length > 0 ? arg : null);
                 for (int i = 0; i < 10 && HostInput.ClickPending && Host.Running; i++) Host.Step(1);
@@ -164,15 +166,31 @@ static class Program
         if (d.sqrMagnitude < 0.01f) { d = go.transform.forward; d.y = 0; }
         if (d.sqrMagnitude < 0.01f) d = Vector3.forward;
         d = d.normalized;
-        float edge = MathF.Min(MathF.Abs(d.x) > 1e-4f ? b.extents.x / MathF.Abs(d.x) : float.MaxValue,
-                               MathF.Abs(d.z) > 1e-4f ? b.extents.z / MathF.Abs(d.z) : float.MaxValue);
-        Vector3 dest = b.center + d * (edge + 1.2f);
         CharacterController cc = player.GetComponent<CharacterController>();
         float feet = Floor(p.position + Vector3.up * 0.5f, player) ?? (cc != null ? cc.bounds.min.y : p.position.y);
         float above = p.position.y - feet;
         // On another floor the floor is looked for from just above the target's own bottom.
         float probe = MathF.Abs(b.min.y - feet) < 2f ? p.position.y + 0.5f : b.min.y + 0.5f;
-        dest.y = (Floor(new Vector3(dest.x, probe, dest.z), player) ?? feet) + above;
+        // The player's side first; where there is no floor within reach there, or a wall hides the
+        // object, the other sides.
+        Vector3 dest = Vector3.zero;
+        foreach (Vector3 side in new[] { d, -d, new Vector3(d.z, 0, -d.x), new Vector3(-d.z, 0, d.x) })
+        {
+            float edge = MathF.Min(MathF.Abs(side.x) > 1e-4f ? b.extents.x / MathF.Abs(side.x) : float.MaxValue,
+                                   MathF.Abs(side.z) > 1e-4f ? b.extents.z / MathF.Abs(side.z) : float.MaxValue);
+            Vector3 at = b.center + side * (edge + 1.2f);
+            float? floor = Floor(new Vector3(at.x, probe, at.z), player);
+            if (side == d) dest = new Vector3(at.x, (floor ?? feet) + above, at.z);
+            if (floor == null || probe - floor >= 3f) continue;
+            at.y = floor.Value + 1.6f;
+            Vector3 look = b.center - at;
+            if (Physics.RaycastAll(at, look.normalized, look.magnitude, ~0, QueryTriggerInteraction.Ignore)
+                .All(h => h.collider.transform.IsChildOf(go.transform) || h.collider.transform.IsChildOf(p)))
+            {
+                dest = new Vector3(at.x, floor.Value + above, at.z);
+                break;
+            }
+        }
         bool was = cc != null && cc.enabled;
         if (cc != null) cc.enabled = false;
         p.position = dest;
