@@ -34,6 +34,13 @@ namespace Project.Tests
             Host.Step(2);
         }
 
+        /// <summary>Walks the player in front of the named object and aims at it, as the player's goto does.</summary>
+        protected static void GoTo(string name)
+        {
+            string result = HostMoves.GoTo(name);
+            Assert.Matches(@"^aim: .* [0-9]\.[0-9] deg off", result);
+        }
+
         public void Dispose()
         {
             Host.Reset();
