@@ -38,5 +38,20 @@ namespace Project.Tests
             Seconds(5f);
             Assert.Equal(1, errors);
         }
+
+        [Fact]
+        public void ForcedChaseHeadsForThePlayerOutOfSight()
+        {
+            Boot("TestScene");
+            Seconds(1f);
+            GoTo("Food_Ration_Crate");
+            Vector3 player = GameObject.FindGameObjectWithTag("Player").transform.position;
+
+            Object.FindFirstObjectByType<CreatureDebugSpawner>().SpawnDirectEncounter();
+            CreatureController creature = Object.FindFirstObjectByType<CreatureController>();
+            float before = Vector3.Distance(creature.transform.position, player);
+            Seconds(2f);
+            Assert.True(Vector3.Distance(creature.transform.position, player) < before - 2f);
+        }
     }
 }

@@ -38,7 +38,7 @@ namespace Project.Tests
         protected static void GoTo(string name)
         {
             string result = HostMoves.GoTo(name);
-            Assert.Matches(@"^aim: .* [0-9]\.[0-9] deg off", result);
+            Assert.Matches(@"^aim: .* [01]\.[0-9] deg off", result);
         }
 
         public void Dispose()
