@@ -3,7 +3,8 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static System.Random rng = new System.Random(12345);
+        // Seeded differently each start, as in Unity; Host.Reset (the tests) makes it repeatable.
+        static System.Random rng = new System.Random();
 
         public static float value => (float)rng.NextDouble();
         public static int Range(int minInclusive, int maxExclusive) =>
