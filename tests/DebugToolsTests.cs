@@ -50,6 +50,9 @@ namespace Project.Tests
             Host.Step(3);
             Assert.Equal(IntegrationScenarioRunner.IntegrationStep.Step1_GeneratorAlarm, IntegrationScenarioRunner.Instance.CurrentStep);
             Assert.Contains("Step: Step1_GeneratorAlarm", HostInput.DescribeScreen());
+
+            Tap(KeyCode.F1);
+            Assert.DoesNotContain("Run Integration Scenario", HostInput.DescribeScreen());
         }
     }
 }
