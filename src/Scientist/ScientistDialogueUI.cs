@@ -113,15 +113,8 @@ namespace Project.Scientist
         {
             if (!IsOpen || question == null || !SpendPatience()) return;
             string answer = current.AnswerQuestion(question);
-            ScientistSystem system = ScientistSystem.Instance;
-            if (system != null)
-            {
-                system.RegisterQuestionUsage(employeeId, scientistName, question.QuestionId, true);
-                if (system.IsQuestionFromPreviousEncounter(employeeId, question.QuestionId))
-                    system.CheckConsistency(employeeId, question.QuestionId, answer);
-                else if (!system.IsQuestionAskedInCurrentEncounter(employeeId, question.QuestionId))
-                    system.RecordAnswer(employeeId, scientistName, question, answer);
-            }
+            if (IsFirstAnswer(question.QuestionId, answer))
+                ScientistSystem.Instance.RecordAnswer(employeeId, scientistName, question, answer);
             Say(answer);
         }
 
@@ -133,15 +126,8 @@ namespace Project.Scientist
         {
             if (!IsOpen || memory == null || !SpendPatience()) return;
             string answer = IsSkinwalker() ? current.ScientistData.EvasiveAnswer : memory.answer;
-            ScientistSystem system = ScientistSystem.Instance;
-            if (system != null)
-            {
-                system.RegisterQuestionUsage(employeeId, scientistName, memory.id, true);
-                if (system.IsQuestionFromPreviousEncounter(employeeId, memory.id))
-                    system.CheckConsistency(employeeId, memory.id, answer);
-                else if (!system.IsQuestionAskedInCurrentEncounter(employeeId, memory.id))
-                    system.RecordMemory(employeeId, scientistName, memory.id, answer);
-            }
+            if (IsFirstAnswer(memory.id, answer))
+                ScientistSystem.Instance.RecordMemory(employeeId, scientistName, memory.id, answer);
             answeredMemories.Add(memory.id);
             Say(answer);
             BuildQuestions();
@@ -181,6 +167,23 @@ namespace Project.Scientist
         private void LateUpdate()
         {
             if (JustClosedThisFrame) JustClosedThisFrame = false;
+        }
+
+        /// <summary>
+        /// Counts the question's use; an answer to a question from an earlier visit is checked
+        /// against the recorded one. True when this is the question's first answer, to be recorded.
+        /// </summary>
+        private bool IsFirstAnswer(string questionId, string answer)
+        {
+            ScientistSystem system = ScientistSystem.Instance;
+            if (system == null) return false;
+            system.RegisterQuestionUsage(employeeId, scientistName, questionId, true);
+            if (system.IsQuestionFromPreviousEncounter(employeeId, questionId))
+            {
+                system.CheckConsistency(employeeId, questionId, answer);
+                return false;
+            }
+            return !system.IsQuestionAskedInCurrentEncounter(employeeId, questionId);
         }
 
         private bool SpendPatience()
