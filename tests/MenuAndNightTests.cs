@@ -78,6 +78,25 @@ namespace Project.Tests
         }
 
         [Fact]
+        public void AContinuedNightReportsOnlyTheTokensItEarned()
+        {
+            Boot("TestScene");
+            Seconds(1f);
+            Debug("ECONOMY", "+10");
+            EndNightOne();
+            Host.Reset();
+            Boot();
+            Seconds(5f);
+            Tap(KeyCode.Return);
+            Seconds(4f);
+            Assert.Equal(30, EconomyManager.Instance.CurrentTokens);
+
+            EndNightOne();
+            Assert.Contains("NIGHT 2 SURVIVED", Shown);
+            Assert.Contains("30 T (+0)", Shown);
+        }
+
+        [Fact]
         public void NewShiftOverASaveAsksBeforeDeletingIt()
         {
             BootMenuAfterNightOne();

@@ -414,21 +414,21 @@ namespace Project.Save
                 // 0. Restore the saved run's shift plan (must run before day/events).
                 ShiftPlanGenerator.RestoreRun(data.runSeed);
 
-                // 1. Restore Day progression
-                if (GameManager.Instance != null && GameManager.Instance.DayManager != null)
-                {
-                    // Loading always resumes at the start of a shift on the saved day.
-                    GameManager.Instance.DayManager.StartDay(data.currentDay);
-                    GameManager.Instance.DayManager.StartShift();
-                }
-
-                // 2. Restore Economy
+                // 1. Restore Economy
                 if (EconomyManager.Instance != null)
                 {
                     // Reset before adding, so the balance equals the saved value instead of being
                     // added to the current one.
                     EconomyManager.Instance.ResetTokens();
                     EconomyManager.Instance.AddTokens(data.tokens, "Save Data Restored");
+                }
+
+                // 2. Restore Day progression
+                if (GameManager.Instance != null && GameManager.Instance.DayManager != null)
+                {
+                    // Loading always resumes at the start of a shift on the saved day.
+                    GameManager.Instance.DayManager.StartDay(data.currentDay);
+                    GameManager.Instance.DayManager.StartShift();
                 }
 
                 // 3. Restore Errors
