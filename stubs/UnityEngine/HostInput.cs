@@ -21,6 +21,7 @@ namespace UnityEngine
         static bool frameClick;
         static string frameLabel;
         static GameObject hovered;
+        static Vector2 leftStick, rightStick;
 
         static readonly string[][] padNames =
         {
@@ -62,6 +63,17 @@ namespace UnityEngine
             Tap("pad." + names[0]);
             return true;
         }
+
+        // Holds a gamepad stick at (x, y), each clamped to -1..1, until the next call for it; plugs the pad in.
+        public static void Stick(bool left, float x, float y)
+        {
+            if (Gamepad.current == null) Gamepad.current = new Gamepad();
+            Vector2 v = new Vector2(Math.Clamp(x, -1f, 1f), Math.Clamp(y, -1f, 1f));
+            if (left) leftStick = v; else rightStick = v;
+        }
+
+        internal static Vector2 LeftStick => leftStick;
+        internal static Vector2 RightStick => rightStick;
 
         static void Tap(string id) { toPress.Add(id); taps.Add(id); }
 
@@ -109,7 +121,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             foreach (var s in new[] { down, prev, toPress, toRelease, taps }) s.Clear();
-            moveQueued = MouseDelta = Vector2.zero;
+            moveQueued = MouseDelta = leftStick = rightStick = Vector2.zero;
             scrollQueued = ScrollDelta = 0f;
             frameClick = LastClickHit = false;
             clicks.Clear();

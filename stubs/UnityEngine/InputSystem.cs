@@ -46,8 +46,8 @@ namespace UnityEngine.InputSystem
         public ButtonControl startButton { get; } = Pad("startButton");
         public ButtonControl selectButton { get; } = Pad("selectButton");
         public DpadControl dpad { get; } = new DpadControl();
-        public Vector2Control leftStick { get; } = new Vector2Control(() => Vector2.zero);
-        public Vector2Control rightStick { get; } = new Vector2Control(() => Vector2.zero);
+        public Vector2Control leftStick { get; } = new Vector2Control(() => HostInput.LeftStick);
+        public Vector2Control rightStick { get; } = new Vector2Control(() => HostInput.RightStick);
 
         public InputControl[] allControls => new InputControl[] {
             buttonSouth, buttonEast, buttonWest, buttonNorth, leftShoulder, rightShoulder, leftTrigger,

@@ -9,7 +9,7 @@ using UnityEngine;
 
 static class Program
 {
-    const string Usage = "commands: frames N | seconds S | key K | hold K | release K | pad BUTTON | mouse DX DY | scroll N"
+    const string Usage = "commands: frames N | seconds S | key K | hold K | release K | pad BUTTON | stick L|R X Y | mouse DX DY | scroll N"
         + " | click [LABEL] | rclick | aim NAME | goto NAME | screen | quit";
 
     static int Main(string[] args)
@@ -48,6 +48,11 @@ static class Program
             case "pad":
                 if (HostInput.Pad(Need(arg, "pad BUTTON"))) Step(2); else Console.WriteLine("pad: unknown button " + arg);
                 break;
+            case "stick":
+                string[] st = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (st.Length != 3 || (st[0].ToUpperInvariant() != "L" && st[0].ToUpperInvariant() != "R"))
+                    throw new FormatException("usage: stick L|R X Y");
+                HostInput.Stick(st[0].ToUpperInvariant() == "L", Num(st[1]), Num(st[2])); break;
             case "mouse":
                 string[] m = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (m.Length != 2) throw new FormatException("usage: mouse DX DY");
