@@ -1,6 +1,7 @@
 using Project.Core;
 using Project.NPC;
 using Project.Sandbox;
+using Project.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +30,21 @@ namespace Project.Tests
             Tap(KeyCode.F2);
             Tap(KeyCode.F2);
             Assert.InRange(MinutesIn(6f), normal - 1, normal + 1);
+        }
+
+        [Fact]
+        public void TheTaskPanelShowsAGeneratorFailureOnlyWithF1()
+        {
+            Boot("TestScene");
+            Seconds(1f);
+            TaskManager.Instance.TriggerGeneratorTask();
+            Host.Step(2);
+            Assert.DoesNotContain("Generator:", HostInput.DescribeScreen());
+
+            Tap(KeyCode.F1);
+            string deadline = TaskManager.Instance.GeneratorTask.FormattedDeadline;
+            Assert.Contains($"Generator: ACTIVE (Due: {deadline})", HostInput.DescribeScreen());
+            Assert.Contains("Feeding: Inactive", HostInput.DescribeScreen());
         }
 
         [Fact]

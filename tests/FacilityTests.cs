@@ -68,6 +68,50 @@ namespace Project.Tests
         }
 
         [Fact]
+        public void WalkingBobsTheCameraAndStandingStillSettlesIt()
+        {
+            BootGame();
+            Transform camera = Player.GetComponent<FirstPersonController>().CameraTransform;
+            Vector3 rest = camera.localPosition;
+
+            HostInput.Hold(KeyCode.W);
+            Host.Step(20);
+            float low = camera.localPosition.y, high = low;
+            for (int i = 0; i < 40; i++)
+            {
+                Host.Step(1);
+                low = Mathf.Min(low, camera.localPosition.y);
+                high = Mathf.Max(high, camera.localPosition.y);
+            }
+            HostInput.Release(KeyCode.W);
+            Assert.True(high - low > 0.03f);
+
+            Seconds(1f);
+            Assert.True(Vector3.Distance(rest, camera.localPosition) < 0.001f);
+        }
+
+        [Fact]
+        public void TheGamepadSticksWalkAndTurnThePlayer()
+        {
+            BootGame();
+            Vector3 start = Player.transform.position;
+            float yaw = Player.transform.eulerAngles.y;
+
+            HostInput.Stick(false, 1f, 0f);
+            Seconds(0.5f);
+            HostInput.Stick(false, 0f, 0f);
+            Host.Step(2);
+            Assert.InRange(Mathf.DeltaAngle(yaw, Player.transform.eulerAngles.y), 80f, 100f);
+
+            // Facing +x after the turn, as in the walk with W.
+            HostInput.Stick(true, 0f, 1f);
+            Seconds(1f);
+            HostInput.Stick(true, 0f, 0f);
+            Host.Step(2);
+            Assert.InRange(Player.transform.position.x - start.x, 2.5f, 4f);
+        }
+
+        [Fact]
         public void GeneratorRepairNeedsTheFullHoldOfE()
         {
             BootGame();
@@ -131,6 +175,30 @@ namespace Project.Tests
             Tap(KeyCode.E);
             Assert.False(inventory.HasItem(ItemType.GeneratorTool));
             Assert.Equal(stored + 1, StorageRack.GetContents().Count);
+        }
+
+        [Fact]
+        public void TakingAnItemWithEveryPocketFullWarnsForTwoSeconds()
+        {
+            BootGame();
+            GoTo("Dropped_Repair Kit");
+            Tap(KeyCode.E);
+            Tap(KeyCode.F3);
+            HostInput.Click("ITEMS");
+            Host.Step(2);
+            HostInput.Click("Shell Box");
+            Host.Step(2);
+            Tap(KeyCode.F3);
+            Assert.DoesNotContain("INVENTORY FULL", HostInput.DescribeScreen());
+
+            GoTo("Food_Ration_Crate");
+            Tap(KeyCode.E);
+            Assert.False(InventoryManager.Instance.HasItem(ItemType.Food));
+            Assert.Contains("INVENTORY FULL", HostInput.DescribeScreen());
+            Seconds(1.5f);
+            Assert.Contains("INVENTORY FULL", HostInput.DescribeScreen());
+            Seconds(1f);
+            Assert.DoesNotContain("INVENTORY FULL", HostInput.DescribeScreen());
         }
 
         [Fact]

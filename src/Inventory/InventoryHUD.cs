@@ -70,6 +70,12 @@ namespace Project.Inventory
 
         private void OnGUI()
         {
+            if (string.IsNullOrEmpty(warningMessage)) return;
+
+            InitStyles();
+            // PlayerHUD draws the inventory bar; the warning sits one slot row above it.
+            float y = Screen.height - bottomOffset - slotHeight * 2f - slotSpacing;
+            GUI.Label(new Rect(0f, y, Screen.width, slotHeight), warningMessage, warningStyle);
         }
 
         private void InitStyles()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Project.Core;
 
 namespace Project.Tasks
 {
@@ -171,6 +172,13 @@ namespace Project.Tasks
 
         private void OnGUI()
         {
+            if (DebugController.Instance == null || !DebugController.Instance.ShowDebugPanels) return;
+
+            GUILayout.BeginArea(new Rect(Screen.width - 310f, 10f, 300f, 80f), GUI.skin.box);
+            GUILayout.Label("<b>TASKS</b>");
+            DrawTaskStatus(feedingTask, "Feeding");
+            DrawTaskStatus(generatorTask, "Generator");
+            GUILayout.EndArea();
         }
 
         private void DrawTaskStatus(TaskBase task, string label)
