@@ -21,7 +21,6 @@ namespace UnityEngine
         static bool frameClick;
         static string frameLabel;
         static GameObject hovered;
-        static Vector2 leftStick, rightStick;
 
         static readonly string[][] padNames =
         {
@@ -69,11 +68,11 @@ namespace UnityEngine
         {
             if (Gamepad.current == null) Gamepad.current = new Gamepad();
             Vector2 v = new Vector2(Math.Clamp(x, -1f, 1f), Math.Clamp(y, -1f, 1f));
-            if (left) leftStick = v; else rightStick = v;
+            if (left) LeftStick = v; else RightStick = v;
         }
 
-        internal static Vector2 LeftStick => leftStick;
-        internal static Vector2 RightStick => rightStick;
+        internal static Vector2 LeftStick { get; private set; }
+        internal static Vector2 RightStick { get; private set; }
 
         static void Tap(string id) { toPress.Add(id); taps.Add(id); }
 
@@ -121,7 +120,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             foreach (var s in new[] { down, prev, toPress, toRelease, taps }) s.Clear();
-            moveQueued = MouseDelta = leftStick = rightStick = Vector2.zero;
+            moveQueued = MouseDelta = LeftStick = RightStick = Vector2.zero;
             scrollQueued = ScrollDelta = 0f;
             frameClick = LastClickHit = false;
             clicks.Clear();

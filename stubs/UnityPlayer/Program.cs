@@ -50,9 +50,9 @@ static class Program
                 break;
             case "stick":
                 string[] st = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (st.Length != 3 || (st[0].ToUpperInvariant() != "L" && st[0].ToUpperInvariant() != "R"))
-                    throw new FormatException("usage: stick L|R X Y");
-                HostInput.Stick(st[0].ToUpperInvariant() == "L", Num(st[1]), Num(st[2])); break;
+                string side = st.Length == 3 ? st[0].ToUpperInvariant() : "";
+                if (side != "L" && side != "R") throw new FormatException("usage: stick L|R X Y");
+                HostInput.Stick(side == "L", Num(st[1]), Num(st[2])); break;
             case "mouse":
                 string[] m = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (m.Length != 2) throw new FormatException("usage: mouse DX DY");
