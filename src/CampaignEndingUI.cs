@@ -484,6 +484,7 @@ namespace Project
                 else
                 {
                     // Without a CampaignManager, restart falls back to reloading the active scene.
+                    Time.timeScale = 1f;
                     SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
                 }
             }
