@@ -1010,7 +1010,7 @@ namespace Project.Creature
         static List<DoorAmbushTrigger> DoorAmbushSpots()
         {
             var spots = new List<DoorAmbushTrigger>();
-            foreach (DoorAmbushTrigger trigger in FindObjectsByType<DoorAmbushTrigger>())
+            foreach (DoorAmbushTrigger trigger in FindObjectsByType<DoorAmbushTrigger>(FindObjectsSortMode.None))
                 if (trigger != null && trigger.AmbushPoint != null) spots.Add(trigger);
             return spots;
         }
