@@ -10,8 +10,7 @@ namespace Project.Tests
 {
     public class CreatureTests : GameTest
     {
-        [Fact]
-        public void LineAmbushCreatureReachingTheInsideCostsOneError()
+        private void BootWithThePlayerHidden()
         {
             Boot("TestScene");
             Seconds(1f);
@@ -20,6 +19,12 @@ namespace Project.Tests
             player.GetComponent<CharacterController>().enabled = false;
             player.transform.position = new Vector3(3f, -4.4f, -34f);
             player.GetComponent<CharacterController>().enabled = true;
+        }
+
+        [Fact]
+        public void LineAmbushCreatureReachingTheInsideCostsOneError()
+        {
+            BootWithThePlayerHidden();
             Object.FindFirstObjectByType<CheckpointDebugSpawner>().SpawnTestSkinwalker();
             Host.Step(2);
             NPCController skinwalker = CheckpointManager.Instance.CurrentNPC;
@@ -36,6 +41,21 @@ namespace Project.Tests
             Assert.Equal(1, errors);
             Assert.True(Vector3.Distance(creature.transform.position, inside.position) < 2f);
             Seconds(5f);
+            Assert.Equal(1, errors);
+        }
+
+        [Fact]
+        public void AnInfiltrationWithNoCreatureLooseSendsOneToTheRestrictedArea()
+        {
+            BootWithThePlayerHidden();
+            int errors = 0;
+            ErrorManager.Instance.OnErrorAdded += (amount, total) => errors += amount;
+            Tap(KeyCode.F1);
+            HostInput.Click("Trigger Infiltration Test");
+            Host.Step(2);
+            Assert.Equal(1, CreatureEncounterManager.Instance.LooseSkinwalkers);
+
+            for (int i = 0; i < 60 * 60 && errors == 0; i++) Host.Step(1);
             Assert.Equal(1, errors);
         }
 

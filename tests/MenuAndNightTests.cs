@@ -93,7 +93,8 @@ namespace Project.Tests
 
             EndNightOne();
             Assert.Contains("NIGHT 2 SURVIVED", Shown);
-            Assert.Contains("30 T (+0)", Shown);
+            // Night 2's scheduled infiltration costs one violation, 5 T.
+            Assert.Contains("25 T (-5)", Shown);
         }
 
         [Fact]

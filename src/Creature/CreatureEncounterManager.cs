@@ -617,7 +617,24 @@ namespace Project.Creature
 
         public void TriggerInfiltration()
         {
-            ArmRandomAmbush();
+            if (FindLiveStalker() != null || infiltrationSpawnPoint == null)
+            {
+                ArmRandomAmbush();
+                return;
+            }
+
+            CreatureController creature = SpawnCreature(infiltrationSpawnPoint.position, infiltrationSpawnPoint.rotation);
+            if (creature == null)
+                return;
+
+            looseSkinwalkers++;
+            if (restrictedAreaPoint != null)
+            {
+                creature.OnReachedRestrictedArea += HandleCreatureReachedRestrictedArea;
+                creature.BeginInfiltration(restrictedAreaPoint);
+            }
+            else
+                creature.StartRoaming();
         }
 
         private void HandleCreatureReachedRestrictedArea(CreatureController creature)
