@@ -436,7 +436,7 @@ namespace Project.Interaction
                 // a second.
                 nextThreatCheck = Time.time + 0.5f;
 
-                Creature.CreatureController[] creatures = UnityEngine.Object.FindObjectsByType<Creature.CreatureController>();
+                Creature.CreatureController[] creatures = UnityEngine.Object.FindObjectsByType<Creature.CreatureController>(FindObjectsSortMode.None);
                 foreach (Creature.CreatureController creature in creatures)
                 {
                     Creature.CreatureState state = creature.CurrentState;
