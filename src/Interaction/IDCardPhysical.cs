@@ -394,6 +394,11 @@ namespace Project.Interaction
                 return;
             }
 
+            if (IsInspecting)
+            {
+                ForceCloseInspection();
+            }
+
             ApplyData(newCardData);
             ResolveRestPose();
             transform.SetPositionAndRotation(restPosition, restRotation);
