@@ -22,7 +22,7 @@ namespace Project.Interaction
         [SerializeField] private float holdOpenSeconds = 0.8f;
 
         /// <summary>
-        /// World positions captured in Awake; the leaves always slide relative to these.
+        /// World positions captured in Awake and Configure; the leaves always slide relative to these.
         /// </summary>
         private Vector3 closedA;
         private Vector3 closedB;
@@ -40,6 +40,15 @@ namespace Project.Interaction
             leafA = a;
             leafB = b;
             slideOffset = offset;
+            if (leafA != null)
+            {
+                closedA = leafA.position;
+            }
+
+            if (leafB != null)
+            {
+                closedB = leafB.position;
+            }
         }
 
         /// <summary>
