@@ -71,6 +71,7 @@ namespace Project.Level
             Shader uShader = Shader.Find("Universal Render Pipeline/Lit") ?? Shader.Find("Standard");
             Material matConcrete = new Material(uShader) { color = new Color(0.16f, 0.17f, 0.18f) };
             Material matGlass = new Material(uShader) { color = new Color(0.18f, 0.32f, 0.28f, 0.35f) };
+            ConfigureAlphaBlended(matGlass);
             Material matMetal = new Material(uShader) { color = new Color(0.35f, 0.38f, 0.35f) };
 
             // 1. Gişe Betonu ve Destek Ayakları
@@ -201,6 +202,20 @@ namespace Project.Level
             Light l = go.AddComponent<Light>(); l.type = LightType.Spot; l.color = color;
             l.range = range; l.spotAngle = spotAngle; l.intensity = intensity; l.shadows = LightShadows.None;
             return go;
+        }
+
+        // Switches a URP Lit or Standard material to alpha-blended rendering so its colour alpha is used.
+        private static void ConfigureAlphaBlended(Material m)
+        {
+            m.SetFloat("_Surface", 1f);
+            m.SetFloat("_Mode", 2f);
+            m.SetOverrideTag("RenderType", "Transparent");
+            m.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+            m.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+            m.SetInt("_ZWrite", 0);
+            m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
+            m.EnableKeyword("_ALPHABLEND_ON");
+            m.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
         }
     }
 }

@@ -7,6 +7,8 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off }
     public enum AmbientMode { Flat }
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
 }
 
 namespace UnityEngine
@@ -44,6 +46,7 @@ namespace UnityEngine
         static readonly int TexId = Shader.PropertyToID("_MainTex"), BaseTexId = Shader.PropertyToID("_BaseMap");
         Dictionary<int, object> props = new Dictionary<int, object>();
         HashSet<string> keywords = new HashSet<string>();
+        Dictionary<string, string> tags = new Dictionary<string, string>();
 
         public Shader shader { get; set; }
 
@@ -55,6 +58,8 @@ namespace UnityEngine
             name = source.name;
             props = new Dictionary<int, object>(source.props);
             keywords = new HashSet<string>(source.keywords);
+            tags = new Dictionary<string, string>(source.tags);
+            renderQueue = source.renderQueue;
         }
 
         static int Key(int id) => id == BaseColorId ? ColorId : id == BaseTexId ? TexId : id;
@@ -67,6 +72,9 @@ namespace UnityEngine
         public void SetColor(int id, Color value) => props[Key(id)] = value;
         public Color GetColor(int id) => props.TryGetValue(Key(id), out object v) ? (Color)v : Key(id) == ColorId ? Color.white : Color.black;
         public void SetFloat(string name, float value) => props[Shader.PropertyToID(name)] = value;
+        public void SetInt(string name, int value) => props[Shader.PropertyToID(name)] = value;
+        public void SetOverrideTag(string tag, string value) => tags[tag] = value;
+        public int renderQueue { get; set; }
         public void SetTexture(string name, Texture value) => props[Key(Shader.PropertyToID(name))] = value;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
