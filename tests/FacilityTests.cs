@@ -68,6 +68,22 @@ namespace Project.Tests
         }
 
         [Fact]
+        public void TheAirlockDoorwayLetsThePlayerWalkThrough()
+        {
+            BootGame();
+            Player.GetComponent<CharacterController>().enabled = false;
+            Player.transform.SetPositionAndRotation(new Vector3(-5f, 0.1f, 0f), Quaternion.Euler(0f, 90f, 0f));
+            Player.GetComponent<CharacterController>().enabled = true;
+
+            HostInput.Hold(KeyCode.W);
+            Seconds(2f);
+            HostInput.Release(KeyCode.W);
+            Host.Step(2);
+            // The door stands in the wall at x = -2; its frame must not block the opening.
+            Assert.True(Player.transform.position.x > -1f);
+        }
+
+        [Fact]
         public void WalkingBobsTheCameraAndStandingStillSettlesIt()
         {
             BootGame();

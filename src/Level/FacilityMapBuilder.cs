@@ -423,8 +423,8 @@ namespace Project.Level
             rampCollider.transform.SetParent(stairRoot.transform, false);
             // Raised by half the 0.1 thickness so the collider's underside lies about on the line
             // through the step tops.
-            rampCollider.transform.position = centerPos + Vector3.up * 0.05f;
-            rampCollider.transform.rotation = Quaternion.Euler(0, 0, spanAngle);
+            rampCollider.transform.position = transform.TransformPoint(centerPos + Vector3.up * 0.05f);
+            rampCollider.transform.rotation = transform.rotation * Quaternion.Euler(0, 0, spanAngle);
             BoxCollider rampBC = rampCollider.AddComponent<BoxCollider>();
             rampBC.size = new Vector3(spanDist, 0.1f, width);
 
@@ -477,7 +477,7 @@ namespace Project.Level
                 float angleRad = i * angleStep * Mathf.Deg2Rad;
                 Vector3 wallPos = center + new Vector3(
                     Mathf.Cos(angleRad) * radius,
-                    heightDelta * 0.5f, // Başlangıç ile bitiş katı arası merkez yarı noktası
+                    (heightDelta + 3.5f) * 0.5f, // Alt kat zemini ile üst kat tavanı arası merkez yarı noktası
                     Mathf.Sin(angleRad) * radius
                 );
 
@@ -485,13 +485,13 @@ namespace Project.Level
                 // 22.5°.
                 Quaternion wallRot = Quaternion.Euler(0, -i * angleStep + 90f, 0);
                 // Panel width 3.8 × 0.42 ≈ 1.60 is wider than the 1.48 chord between neighbours,
-                // so panels overlap. Height |−4.5| + 3.5 = 8, centred at −2.25, runs from −6.25 to
-                // 1.75.
+                // so panels overlap. Height |−4.5| + 3.5 = 8, centred at −0.5, runs from −4.5 to
+                // 3.5.
                 CreateBox(spiralRoot.transform, $"Spiral_OuterWall_{i}", wallPos, new Vector3(radius * 0.42f, Mathf.Abs(heightDelta) + 3.5f, 0.35f), wallRot, wallMat);
             }
 
             // Silindirik iç merkez dairesel direk
-            CreateCylinder(spiralRoot.transform, "Spiral_CenterPillar", center + Vector3.up * (heightDelta * 0.5f), new Vector3(0.6f, Mathf.Abs(heightDelta) * 0.5f + 2f, 0.6f), metalMat);
+            CreateCylinder(spiralRoot.transform, "Spiral_CenterPillar", center + Vector3.up * ((heightDelta + 3.5f) * 0.5f), new Vector3(0.6f, Mathf.Abs(heightDelta) * 0.5f + 2f, 0.6f), metalMat);
 
             // Üst tavan plakası ve alt zemin plakası
             CreateBox(spiralRoot.transform, $"Spiral_Ceiling_Cap", center + Vector3.up * 3.5f, new Vector3(radius * 2.3f, 0.35f, radius * 2.3f), Quaternion.identity, ceilingColorMat);
@@ -553,12 +553,12 @@ namespace Project.Level
                     Mathf.Sin(midAngleRad) * (radius * 0.55f)
                 );
 
-                Quaternion rampRot = Quaternion.Euler(segmentAngleDeg, -midAngle + 90f, 0);
+                Quaternion rampRot = Quaternion.Euler(segmentAngleDeg, -midAngle, 0);
 
                 GameObject seg = new GameObject($"Spiral_SmoothRamp_{j + 1}");
                 seg.transform.SetParent(spiralRoot.transform, false);
-                seg.transform.position = rampPos;
-                seg.transform.rotation = rampRot;
+                seg.transform.position = transform.TransformPoint(rampPos);
+                seg.transform.rotation = transform.rotation * rampRot;
                 var bc = seg.AddComponent<BoxCollider>();
                 // The 1.15 factor lengthens each segment past its share of the arc so neighbouring
                 // segments overlap and leave no seam for the player to snag on. Width 3.8 × 0.85 ≈
@@ -656,21 +656,24 @@ namespace Project.Level
         {
             GameObject doorRoot = new GameObject(name);
             doorRoot.transform.SetParent(parent, false);
-            doorRoot.transform.position = position;
+            Vector3 along = forward.normalized;
+            Quaternion rot = Quaternion.LookRotation(Vector3.Cross(along, Vector3.up));
+            doorRoot.transform.position = transform.TransformPoint(position);
+            doorRoot.transform.rotation = transform.rotation * rot;
 
             // Posts at ±1.15 and panels at ±0.95 (0.35 wide) leave about 1.55 clear between the
-            // panels. All offsets are along world X and are given in world space from the door
+            // panels. All offsets run along the forward direction of the wall from the door
             // position.
-            CreateBox(doorRoot.transform, "Door_Frame_Left", position + Vector3.left * 1.15f + Vector3.up * 1.3f, new Vector3(0.25f, 2.6f, 0.35f), Quaternion.identity, mat);
-            CreateBox(doorRoot.transform, "Door_Frame_Right", position + Vector3.right * 1.15f + Vector3.up * 1.3f, new Vector3(0.25f, 2.6f, 0.35f), Quaternion.identity, mat);
-            CreateBox(doorRoot.transform, "Door_Lintel_Top", position + Vector3.up * 2.75f, new Vector3(2.55f, 0.3f, 0.35f), Quaternion.identity, mat);
+            CreateBox(doorRoot.transform, "Door_Frame_Left", position - along * 1.15f + Vector3.up * 1.3f, new Vector3(0.25f, 2.6f, 0.35f), rot, mat);
+            CreateBox(doorRoot.transform, "Door_Frame_Right", position + along * 1.15f + Vector3.up * 1.3f, new Vector3(0.25f, 2.6f, 0.35f), rot, mat);
+            CreateBox(doorRoot.transform, "Door_Lintel_Top", position + Vector3.up * 2.75f, new Vector3(2.55f, 0.3f, 0.35f), rot, mat);
 
             // Locked Door Panel Left & Right sliding doors
-            CreateBox(doorRoot.transform, "Door_Panel_Left_Open", position + Vector3.left * 0.95f + Vector3.up * 1.3f, new Vector3(0.35f, 2.5f, 0.1f), Quaternion.identity, mat);
-            CreateBox(doorRoot.transform, "Door_Panel_Right_Open", position + Vector3.right * 0.95f + Vector3.up * 1.3f, new Vector3(0.35f, 2.5f, 0.1f), Quaternion.identity, mat);
+            CreateBox(doorRoot.transform, "Door_Panel_Left_Open", position - along * 0.95f + Vector3.up * 1.3f, new Vector3(0.35f, 2.5f, 0.1f), rot, mat);
+            CreateBox(doorRoot.transform, "Door_Panel_Right_Open", position + along * 0.95f + Vector3.up * 1.3f, new Vector3(0.35f, 2.5f, 0.1f), rot, mat);
 
             // Iron card reader access panel spackle:
-            CreateBox(doorRoot.transform, "Door_Access_CardReader", position + Vector3.right * 1.35f + Vector3.up * 1.2f, new Vector3(0.2f, 0.35f, 0.1f), Quaternion.identity, metalMat);
+            CreateBox(doorRoot.transform, "Door_Access_CardReader", position + along * 1.35f + Vector3.up * 1.2f, new Vector3(0.2f, 0.35f, 0.1f), rot, metalMat);
 
             if (!string.IsNullOrEmpty(signLabel))
             {
@@ -688,12 +691,14 @@ namespace Project.Level
 
             GameObject signRoot = new GameObject("Sign_" + text);
             signRoot.transform.SetParent(parent, false);
-            signRoot.transform.position = pos;
+            signRoot.transform.position = transform.TransformPoint(pos) - signRoot.transform.forward * 0.25f;
 
             // Industrial sign base
-            CreateBox(signRoot.transform, "Placard_Plate", pos, new Vector3(3.2f, 0.55f, 0.08f), Quaternion.identity, metalMat);
+            GameObject plate = CreateBox(signRoot.transform, "Placard_Plate", pos, new Vector3(3.2f, 0.55f, 0.08f), Quaternion.identity, metalMat);
+            plate.transform.localPosition = Vector3.forward * 0.05f;
+            plate.transform.localRotation = Quaternion.identity;
 
-            // The text sits on the sign root at the same point as the plate's centre. A 28 font
+            // The text sits on the sign root just in front of the plate's face. A 28 font
             // size with 0.07 character size keeps labels roughly within the 3.2-wide plate.
             TextMesh tm = signRoot.AddComponent<TextMesh>();
             tm.text = text;
@@ -709,12 +714,12 @@ namespace Project.Level
             // Every piece gets the cube primitive's BoxCollider, so each wall, floor and prop
             // blocks movement unless a caller disables it. The cube is one unit per side, so
             // localScale equals world size while parents stay unscaled. Position and rotation are
-            // set in world space after parenting.
+            // given relative to this builder and set after parenting.
             GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
             g.name = name;
             g.transform.SetParent(parent, false);
-            g.transform.position = pos;
-            g.transform.rotation = rot;
+            g.transform.position = transform.TransformPoint(pos);
+            g.transform.rotation = transform.rotation * rot;
             g.transform.localScale = size;
             if (mat != null)
             {
@@ -732,8 +737,8 @@ namespace Project.Level
             GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             g.name = name;
             g.transform.SetParent(parent, false);
-            g.transform.position = pos;
-            g.transform.rotation = rot;
+            g.transform.position = transform.TransformPoint(pos);
+            g.transform.rotation = transform.rotation * rot;
             g.transform.localScale = size;
             if (mat != null)
             {
