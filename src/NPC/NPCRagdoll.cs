@@ -23,6 +23,7 @@ namespace Project.NPC
             // All checks run before anything is changed, so a false return leaves the NPC animated
             // and untouched.
             if (animator == null || !animator.isHuman || !animator.gameObject.activeInHierarchy) return false;
+            if (animator.GetComponent<NPCRagdoll>() != null) return false;
             HumanBodyBones[] required =
             {
                 HumanBodyBones.Hips, HumanBodyBones.Spine, HumanBodyBones.Head,
