@@ -268,13 +268,16 @@ namespace Project.UI
             // 44100 × 2.4 = 105840 samples.
             int sampleCount = Mathf.FloorToInt(sampleRate * duration);
             float[] data = new float[sampleCount];
+            float phase = 0f;
 
             for (int i = 0; i < sampleCount; i++)
             {
                 float t = (float)i / sampleRate;
                 // Pitch sweeps between 150 and 850 Hz at 1.5 Hz, about 3.6 sweeps per clip.
                 float freq = 500.0f + 350.0f * Mathf.Sin(2.0f * Mathf.PI * 1.5f * t);
-                float sqWave = Mathf.Sign(Mathf.Sin(2.0f * Mathf.PI * freq * t));
+                phase += 2.0f * Mathf.PI * freq / sampleRate;
+                if (phase > 2.0f * Mathf.PI) phase -= 2.0f * Mathf.PI;
+                float sqWave = Mathf.Sign(Mathf.Sin(phase));
                 data[i] = sqWave * 0.35f;
             }
 
