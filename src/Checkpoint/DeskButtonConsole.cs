@@ -56,7 +56,7 @@ namespace Project.Checkpoint
         public static void Build()
         {
             var entries = new List<Entry>();
-            foreach (var button in UnityEngine.Object.FindObjectsByType<CheckpointButton>())
+            foreach (var button in UnityEngine.Object.FindObjectsByType<CheckpointButton>(FindObjectsSortMode.None))
             {
                 var captured = button;
                 bool allow = button.DecisionType == CheckpointDecisionType.Allow;
@@ -70,7 +70,7 @@ namespace Project.Checkpoint
                     Assign = visual => captured.Visual = visual
                 });
             }
-            foreach (var button in UnityEngine.Object.FindObjectsByType<DoorControlButton>())
+            foreach (var button in UnityEngine.Object.FindObjectsByType<DoorControlButton>(FindObjectsSortMode.None))
             {
                 var captured = button;
                 entries.Add(new Entry

@@ -426,7 +426,7 @@ namespace Project.Core
             }
             if (Button("Kill all creatures"))
             {
-                foreach (CreatureController creature in Object.FindObjectsByType<CreatureController>())
+                foreach (CreatureController creature in Object.FindObjectsByType<CreatureController>(FindObjectsSortMode.None))
                 {
                     // Already neutralized creatures are skipped so Neutralize is never called
                     // twice on them.
@@ -435,7 +435,7 @@ namespace Project.Core
             }
 
             Section("Live creatures");
-            foreach (CreatureController creature in Object.FindObjectsByType<CreatureController>())
+            foreach (CreatureController creature in Object.FindObjectsByType<CreatureController>(FindObjectsSortMode.None))
             {
                 if (creature.IsNeutralized) continue;
                 // Shows 0 m when there is no player.
@@ -651,7 +651,7 @@ namespace Project.Core
                     points.Add((anchor.name, anchor));
                 }
             }
-            foreach (DoorAmbushTrigger trigger in Object.FindObjectsByType<DoorAmbushTrigger>())
+            foreach (DoorAmbushTrigger trigger in Object.FindObjectsByType<DoorAmbushTrigger>(FindObjectsSortMode.None))
             {
                 if (trigger.AmbushPoint != null)
                 {

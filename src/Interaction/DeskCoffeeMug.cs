@@ -64,7 +64,7 @@ namespace Project.Interaction
 
         private static void HandleSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            foreach (MeshRenderer renderer in FindObjectsByType<MeshRenderer>())
+            foreach (MeshRenderer renderer in FindObjectsByType<MeshRenderer>(FindObjectsSortMode.None))
             {
                 // FindObjectsByType searches all loaded scenes, so only the scene that just loaded
                 // is handled.
