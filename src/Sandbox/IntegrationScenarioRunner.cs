@@ -13,7 +13,7 @@ namespace Project.Sandbox
 {
     /// <summary>
     /// =========================================================================
-    /// PROJECT SANDBOX: IntegrationScenarioRunner (Phase 11)
+    /// PROJECT SANDBOX: IntegrationScenarioRunner
     /// -------------------------------------------------------------------------
     /// Full cross-system integration scenario test pipeline running sequentially
     /// to validate task, door, creature and checkpoint interactions together.
@@ -159,14 +159,14 @@ namespace Project.Sandbox
 
         private IEnumerator RunFullScenarioRoutine()
         {
-            Debug.Log("<color=#ffff55><b>==================== PHASE 11 ENTEGRASYON SENARYOSU BAŞLADI ====================</b></color>");
+            Debug.Log("<color=#ffff55><b>==================== ENTEGRASYON SENARYOSU BAŞLADI ====================</b></color>");
             
             // =========================================================================
             // STEP 1. Start Generator Task & Await Door Open
             // =========================================================================
             currentStep = IntegrationStep.Step1_GeneratorAlarm;
             currentObjective = "1. Aşama: Jeneratör arızalandı! Ekipman çantasını alıp kulübeden çıkın.";
-            Debug.Log($"[PHASE 11] {currentObjective}");
+            Debug.Log(currentObjective);
 
             if (TaskManager.Instance != null)
             {
@@ -184,12 +184,12 @@ namespace Project.Sandbox
             // =========================================================================
             currentStep = IntegrationStep.Step2_DoorOpenedLeaving;
             currentObjective = "2. Aşama: Kapı açıldı. Koridorda dikkatli ilerleyin (Kapı açık uyarısı!).";
-            Debug.Log($"[PHASE 11] {currentObjective}");
+            Debug.Log(currentObjective);
             yield return new WaitForSeconds(3f);
 
             currentStep = IntegrationStep.Step3_CreatureAmbush;
             currentObjective = "3. Aşama: Tehlike! Açık kapıdan sızan yaratık saldırıyor, pompalıyla etkisiz hale getirin!";
-            Debug.LogWarning($"<color=red>[PHASE 11] {currentObjective}</color>");
+            Debug.LogWarning($"<color=red>{currentObjective}</color>");
             SpawnCorridorCreature();
 
             // =========================================================================
@@ -206,7 +206,7 @@ namespace Project.Sandbox
             // Set here whether or not HandleTaskResolved already set it.
             currentStep = IntegrationStep.Step4_GeneratorRepaired;
             currentObjective = "5. Aşama: Jeneratör onarıldı. Güvenlik kulübesine dönün ve kapıyı kapatın!";
-            Debug.Log($"<color=#55ff55>[PHASE 11] {currentObjective}</color>");
+            Debug.Log($"<color=#55ff55>{currentObjective}</color>");
             yield return new WaitForSeconds(2f);
 
             // =========================================================================
@@ -214,7 +214,7 @@ namespace Project.Sandbox
             // =========================================================================
             currentStep = IntegrationStep.Step5_BoothInspection;
             currentObjective = "6. Aşama: Kabinde şüpheli var! UV Dedektörü ve Diyalog hafızasıyla kontrol edip müdahale edin.";
-            Debug.LogWarning($"<color=#ffff55>[PHASE 11] {currentObjective}</color>");
+            Debug.LogWarning($"<color=#ffff55>{currentObjective}</color>");
             
             // currentStep is already Step5, so the decision handler will accept the next
             // evaluation.
@@ -232,8 +232,8 @@ namespace Project.Sandbox
             int gainedTokens = (EconomyManager.Instance != null ? EconomyManager.Instance.CurrentTokens : 0) - startTokens;
             int addedErrors = (ErrorManager.Instance != null ? ErrorManager.Instance.CurrentErrors : 0) - startErrors;
 
-            Debug.Log("<color=#55ff55><b>==================== PHASE 11 ENTEGRASYON SENARYOSU BİTTİ ====================</b></color>");
-            Debug.Log($"[PHASE 11 RAPORU] Kazanılan Token: +{gainedTokens} | Eklenen Hata: +{addedErrors}");
+            Debug.Log("<color=#55ff55><b>==================== ENTEGRASYON SENARYOSU BİTTİ ====================</b></color>");
+            Debug.Log($"[ENTEGRASYON RAPORU] Kazanılan Token: +{gainedTokens} | Eklenen Hata: +{addedErrors}");
 
             // Cleared when the run finishes; StartIntegrationScenario checks it before restarting.
             activeScenarioCoroutine = null;
@@ -248,8 +248,8 @@ namespace Project.Sandbox
             Vector3 pos = creatureCorridorSpawnPoint != null ? creatureCorridorSpawnPoint.position : transform.position + (Vector3.forward * 4f);
             Quaternion rot = creatureCorridorSpawnPoint != null ? creatureCorridorSpawnPoint.rotation : Quaternion.identity;
 
-            GameObject obj = Instantiate(creaturePrefab, pos, rot);
-            CreatureController cc = obj.GetComponent<CreatureController>();
+            GameObject creatureObj = Instantiate(creaturePrefab, pos, rot);
+            CreatureController cc = creatureObj.GetComponent<CreatureController>();
             if (cc != null)
             {
                 cc.ForceChase();
@@ -260,7 +260,7 @@ namespace Project.Sandbox
         {
             if (skinwalkerNPCPrefab == null || npcSpawnPoint == null)
             {
-                Debug.LogError("[PHASE 11] Eksik Skinwalker Prefab veya Spawn Point!");
+                Debug.LogError("Eksik Skinwalker Prefab veya Spawn Point!");
                 return;
             }
 

@@ -21,7 +21,7 @@ namespace Project.Skinwalker
         [Tooltip("Whether this entity is actively an impostor Skinwalker.")]
         [SerializeField] private bool isSkinwalker = true;
 
-        [Header("UV Evidence (Phase 7 Ready)")]
+        [Header("UV Evidence")]
         [Tooltip("True if this creature produces UV-reactive biological traces.")]
         [SerializeField] private bool hasUVTrace = true;
 
