@@ -388,8 +388,7 @@ namespace Project
                 }
 
                 // Unscaled time: the game clock is paused while the ending is up.
-                float delta = Time.unscaledDeltaTime;
-                shownTimer += delta;
+                shownTimer += Time.unscaledDeltaTime;
 
                 // Backdrop alpha rises to 0.96 at fadeSeconds. With 1.4 it is 0.48 at 0.7s.
                 backdrop.color = new Color(0.015f, 0.008f, 0.008f, Mathf.Clamp01(shownTimer / fadeSeconds) * 0.96f);

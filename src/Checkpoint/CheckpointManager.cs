@@ -245,9 +245,9 @@ namespace Project.Checkpoint
                 slot.transform.SetParent(transform, false);
                 lineSlots.Add(slot.transform);
             }
-            Transform t = lineSlots[index];
+            Transform slotTransform = lineSlots[index];
             // Without a booth waypoint the slot keeps its previous position.
-            if (boothWaypoint == null) return t;
+            if (boothWaypoint == null) return slotTransform;
             var path = ApproachPath();
             // Slot k is (k+1) * lineSpacing metres back along the approach path. With 1.3 m that
             // gives 1.3 m for the first person in line and 2.6 m for the second.
@@ -274,9 +274,9 @@ namespace Project.Checkpoint
                 dir = -seg;
             }
             dir.y = 0f;
-            t.position = pos;
-            t.rotation = dir.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(dir.normalized) : boothWaypoint.rotation;
-            return t;
+            slotTransform.position = pos;
+            slotTransform.rotation = dir.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(dir.normalized) : boothWaypoint.rotation;
+            return slotTransform;
         }
 
         // Sıranın uzandığı nokta: dışarıdan sıraya ilk gelenin konumu.
@@ -429,7 +429,7 @@ namespace Project.Checkpoint
             bool isSkinwalker = Skinwalker.SkinwalkerManager.Instance != null && Skinwalker.SkinwalkerManager.Instance.IsSkinwalker(npc);
             // This is true for any NPC carrying a ScientistComponent. Shooting such an NPC that is
             // not a skinwalker costs scientistErrorWeight instead of the standard weight.
-            bool isScientistSkinwalker = npc.GetComponent<Project.Scientist.ScientistComponent>() != null;
+            bool isScientist = npc.GetComponent<Project.Scientist.ScientistComponent>() != null;
             string claimedName = npc.CardData?.EmployeeName;
 
             reason = string.Empty;
@@ -461,7 +461,7 @@ namespace Project.Checkpoint
                     return standardErrorWeight;
 
                 case CheckpointDecisionType.Shoot:
-                    if (isScientistSkinwalker)
+                    if (isScientist)
                     {
                         reason = $"Real Scientist Shot: {claimedName}";
                         return scientistErrorWeight;
@@ -837,8 +837,7 @@ namespace Project.Checkpoint
 
             // The gap point sits at the destination's height rather than the door centre's height,
             // so the crossing points lie on the floor the NPC is walking to.
-            float dy = destination.position.y;
-            Vector3 gap = new Vector3(center.x, dy, center.z);
+            Vector3 gap = new Vector3(center.x, destination.position.y, center.z);
             return new[]
             {
                 gap - normal * doorApproachDistance,

@@ -567,10 +567,9 @@ namespace Project.Interaction
 
         private void Update()
         {
-            float dt = Time.deltaTime;
             // Counts in every mode, and each transition resets it to zero. Lifting uses 0.35 s and
             // Lowering 0.28 s.
-            modeTimer += dt;
+            modeTimer += Time.deltaTime;
 
             switch (mode)
             {
@@ -587,12 +586,12 @@ namespace Project.Interaction
                 case CardMode.Lowering:
                     // 0.28 s matches the duration passed to cameraDock.End, so card and camera
                     // settle together.
-                    float t3 = Smooth(modeTimer / 0.28f);
-                    LiftPose(out Vector3 holdPose3, out Quaternion holdRot3);
+                    float t = Smooth(modeTimer / 0.28f);
+                    LiftPose(out Vector3 holdPose, out Quaternion holdRot);
                     transform.SetPositionAndRotation(
-                        ArcBetween(holdPose3, restPosition, t3),
-                        Quaternion.Slerp(holdRot3, restRotation, t3));
-                    if (t3 >= 1f)
+                        ArcBetween(holdPose, restPosition, t),
+                        Quaternion.Slerp(holdRot, restRotation, t));
+                    if (t >= 1f)
                     {
                         mode = CardMode.Resting;
                     }
@@ -665,13 +664,13 @@ namespace Project.Interaction
             Vector3 towardHolder = restRotation * Vector3.forward;
             if (holder != null)
             {
-                Vector3 d = holder.position - restPosition;
-                d.y = 0f;
+                Vector3 holderOffset = holder.position - restPosition;
+                holderOffset.y = 0f;
                 // A holder directly above the rest point gives no horizontal direction, so the
                 // rest forward is kept.
-                if (d.sqrMagnitude > 0.0001f)
+                if (holderOffset.sqrMagnitude > 0.0001f)
                 {
-                    towardHolder = d.normalized;
+                    towardHolder = holderOffset.normalized;
                 }
             }
 
@@ -695,22 +694,22 @@ namespace Project.Interaction
             // The 0.1 s floor keeps a zero or negative duration from dividing by zero. Leaving
             // plays the same path backwards by inverting progress.
             float t = Mathf.Clamp01(modeTimer / Mathf.Max(0.1f, handOverSeconds));
-            float p = arriving ? t : 1f - t;
+            float progress = arriving ? t : 1f - t;
 
             Vector3 position;
             Quaternion rotation;
             // The first 55% of the time moves hand to hatch while flattening, and the rest slides
             // flat to the counter. With 0.9 s that is 0.495 s and 0.405 s. Both halves meet at
-            // hatchPoint at p = 0.55.
-            if (p < 0.55f)
+            // hatchPoint at progress = 0.55.
+            if (progress < 0.55f)
             {
-                float v = Smooth(p / 0.55f);
+                float v = Smooth(progress / 0.55f);
                 position = Vector3.Lerp(handPoint, hatchPoint, v);
                 rotation = Quaternion.Slerp(HandRotation(), restRotation, v);
             }
             else
             {
-                float v = Smooth((p - 0.55f) / 0.45f);
+                float v = Smooth((progress - 0.55f) / 0.45f);
                 position = Vector3.Lerp(hatchPoint, restPosition, v);
                 rotation = restRotation;
             }

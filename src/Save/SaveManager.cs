@@ -333,8 +333,7 @@ namespace Project.Save
 
                 // Rack Contents
                 data.hasRackState = true;
-                var rackContents = StorageRack.GetContents();
-                foreach (var item in rackContents)
+                foreach (var item in StorageRack.GetContents())
                 {
                     data.rackItemIds.Add(item.ItemId);
                 }

@@ -116,7 +116,7 @@ namespace Project.Scientist
                 uvScanner = FindAnyObjectByType<PlayerUVScanner>();
             }
             // Only the scientist the player is currently targeting counts as threatened.
-            if (playerInteraction == null || playerInteraction.CurrentInteractable != (IInteractable)(MonoBehaviour)this)
+            if (playerInteraction == null || playerInteraction.CurrentInteractable != (IInteractable)this)
             {
                 return false;
             }

@@ -49,7 +49,7 @@ namespace Project.UI
         }
 
         private GameManager gameManager;
-        private PauseMenuUI.PauseState state;
+        private PauseState state;
 
         private Canvas canvas;
         private CanvasGroup group;
@@ -74,22 +74,22 @@ namespace Project.UI
         /// </summary>
         private bool isSettingsSubmenu
         {
-            get { return state != PauseMenuUI.PauseState.Main; }
+            get { return state != PauseState.Main; }
         }
 
         private void Awake()
         {
             // A second copy destroys itself before building a canvas, so only one overlay ever
             // exists.
-            if (PauseMenuUI.Instance != null && PauseMenuUI.Instance != this)
+            if (Instance != null && Instance != this)
             {
-                Object.Destroy(base.gameObject);
+                Object.Destroy(gameObject);
                 return;
             }
-            PauseMenuUI.Instance = this;
+            Instance = this;
 
             font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
-            audioSource = base.gameObject.AddComponent<AudioSource>();
+            audioSource = gameObject.AddComponent<AudioSource>();
             audioSource.playOnAwake = false;
             audioSource.spatialBlend = 0f;
             // Lets menu sounds play even while AudioListener.pause is set.
@@ -131,9 +131,9 @@ namespace Project.UI
                 Object.Destroy(vignetteTexture);
             }
             // Only the live instance clears the static, so a destroyed duplicate cannot null it.
-            if (PauseMenuUI.Instance == this)
+            if (Instance == this)
             {
-                PauseMenuUI.Instance = null;
+                Instance = null;
             }
         }
 
@@ -141,29 +141,28 @@ namespace Project.UI
         {
             HandlePauseInput();
 
-            bool flag = PauseMenuUI.IsPaused;
-            float unscaledDeltaTime = Time.unscaledDeltaTime;
-            float target = (!flag) ? 0f : 1f;
+            bool paused = IsPaused;
+            float target = paused ? 1f : 0f;
             // Uses unscaled time so the fade still runs while pause changes the time scale. At 6
             // per second a full open or close takes about 0.17 s.
-            openBlend = Mathf.MoveTowards(openBlend, target, unscaledDeltaTime * 6f);
+            openBlend = Mathf.MoveTowards(openBlend, target, Time.unscaledDeltaTime * 6f);
             if (canvas != null)
             {
                 // The canvas stays enabled until the fade-out reaches zero, then is switched off.
-                bool flag2 = openBlend > 0.001f;
-                if (canvas.enabled != flag2)
+                bool visible = openBlend > 0.001f;
+                if (canvas.enabled != visible)
                 {
-                    canvas.enabled = flag2;
+                    canvas.enabled = visible;
                 }
                 group.alpha = openBlend;
                 // Input follows the paused flag, not the blend, so a panel that is fading out
                 // cannot be clicked.
-                group.blocksRaycasts = flag;
-                group.interactable = flag;
+                group.blocksRaycasts = paused;
+                group.interactable = paused;
                 // Slides in from the left: blend 0 puts x at -60, 0.5 at -30 and 1 at 0.
                 panel.anchoredPosition = new Vector2(Mathf.Lerp(-60f, 0f, openBlend), 0f);
             }
-            if (!flag)
+            if (!paused)
             {
                 return;
             }
@@ -183,13 +182,13 @@ namespace Project.UI
         {
             // Read before any toggle so the pad East button can only close the pause, never open
             // it.
-            bool flag = gameManager != null
+            bool alreadyPaused = gameManager != null
                 && gameManager.CurrentState == GameState.Paused;
 
             bool pauseToggle = Input.GetKeyDown(pauseKey)
                 || GameInput.PadPausePressed
                 // Pad Back (Circle) only backs out of pause, never opens it.
-                || (flag && GameInput.Pressed(GameInput.PadButton.East));
+                || (alreadyPaused && GameInput.Pressed(GameInput.PadButton.East));
 
             if (!pauseToggle)
             {
@@ -250,7 +249,7 @@ namespace Project.UI
         private void BuildCanvas()
         {
             GameObject canvasHost = new GameObject("PauseMenu_Canvas");
-            canvasHost.transform.SetParent(base.transform, false);
+            canvasHost.transform.SetParent(transform, false);
             canvas = canvasHost.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             // Draws above overlay canvases with a lower sorting order.
@@ -344,7 +343,7 @@ namespace Project.UI
 
         private void ShowMain()
         {
-            state = PauseMenuUI.PauseState.Main;
+            state = PauseState.Main;
             messageText.text = string.Empty;
             menu.Clear();
             menu.Add("RESUME SHIFT", Resume);
@@ -361,7 +360,7 @@ namespace Project.UI
 
         private void ShowSettings()
         {
-            state = PauseMenuUI.PauseState.Settings;
+            state = PauseState.Settings;
             messageText.text = "SETTINGS  //  CLICK [-] / [+]  OR  USE A / D";
             menu.Clear();
             // Declared before the calls to Add so each delegate can refer to its own item, which
@@ -378,17 +377,17 @@ namespace Project.UI
             {
                 // Each step is 0.1, or 0.25 for sensitivity. Limits on the result are left to
                 // GameSettings.
-                GameSettings.SetMasterVolume(GameSettings.MasterVolume + (float)d * 0.1f);
+                GameSettings.SetMasterVolume(GameSettings.MasterVolume + d * 0.1f);
                 menu.SetText(volumeItem, MainMenuUI.VolumeLabel());
             });
             sensitivityItem = menu.Add(MainMenuUI.SensitivityLabel(), null, null, delegate(int d)
             {
-                GameSettings.SetMouseSensitivity(GameSettings.MouseSensitivity + (float)d * 0.25f);
+                GameSettings.SetMouseSensitivity(GameSettings.MouseSensitivity + d * 0.25f);
                 menu.SetText(sensitivityItem, MainMenuUI.SensitivityLabel());
             });
             gamepadItem = menu.Add(MainMenuUI.GamepadLookLabel(), null, null, delegate(int d)
             {
-                GameSettings.SetGamepadLook(GameSettings.GamepadLook + (float)d * 0.1f);
+                GameSettings.SetGamepadLook(GameSettings.GamepadLook + d * 0.1f);
                 menu.SetText(gamepadItem, MainMenuUI.GamepadLookLabel());
             });
             vibrationItem = menu.Add(MainMenuUI.VibrationLabel(), null, null, delegate(int d)
@@ -399,12 +398,12 @@ namespace Project.UI
             });
             terminalItem = menu.Add(MainMenuUI.TerminalCursorLabel(), null, null, delegate(int d)
             {
-                GameSettings.SetTerminalCursor(GameSettings.TerminalCursor + (float)d * 0.1f);
+                GameSettings.SetTerminalCursor(GameSettings.TerminalCursor + d * 0.1f);
                 menu.SetText(terminalItem, MainMenuUI.TerminalCursorLabel());
             });
             brightnessItem = menu.Add(MainMenuUI.BrightnessLabel(), null, null, delegate(int d)
             {
-                GameSettings.SetBrightness(GameSettings.Brightness + (float)d * 0.1f);
+                GameSettings.SetBrightness(GameSettings.Brightness + d * 0.1f);
                 menu.SetText(brightnessItem, MainMenuUI.BrightnessLabel());
             });
             scanlineItem = menu.Add(MainMenuUI.ScanlineLabel(), null, null, delegate(int d)
@@ -430,7 +429,7 @@ namespace Project.UI
 
         private void ShowConfirm(string warning, System.Action onYes)
         {
-            state = PauseMenuUI.PauseState.Confirm;
+            state = PauseState.Confirm;
             messageText.text = warning + " ARE YOU SURE?";
             menu.Clear();
             // CANCEL is added first, so SelectFirstEnabled lands on it and a hasty confirm press
