@@ -211,13 +211,13 @@ namespace Project.Core
             var replacedEvents = new List<(Visit original, Visit clone)>();
             // Disguises are drawn from real visitors only. Each source is used at most once
             // because the loop walks distinct shuffled entries.
-            var pool2 = new List<Visit>(visits);
-            Shuffle(pool2, random);
+            var disguiseSources = new List<Visit>(visits);
+            Shuffle(disguiseSources, random);
 
             var disguiseLog = new StringBuilder();
-            for (int i = 0; i < hiddenTonight && i < pool2.Count; i++)
+            for (int i = 0; i < hiddenTonight && i < disguiseSources.Count; i++)
             {
-                Visit source = pool2[i];
+                Visit source = disguiseSources[i];
                 // The cast depends on the enum order InsideDouble, Replacement, ExitSwap.
                 DisguiseKind kind = (DisguiseKind)(day <= 1 ? 0 : random.Next(3));
                 disguiseLog.Append($" {source.Card.EmployeeName} ({kind})");
@@ -316,7 +316,7 @@ namespace Project.Core
 
                     // The shifted time stays between minute 10 and minute 570 of the shift.
                     MinuteToClock(
-                        Mathf.Clamp(ToShift(entry.TriggerHour, entry.TriggerMinute) + random.Next(-30, 31),
+                        Mathf.Clamp(ToShift(entry.TriggerHour, entry.TriggerMinute) + random.Next(-TaskJitterMinutes, TaskJitterMinutes + 1),
                             FirstArrivalMinute, 570),
                         out int hour, out int minute);
                     arrivals.Add(entry.WithTime(hour, minute));
@@ -471,12 +471,12 @@ namespace Project.Core
         private static void MinuteToClock(int shiftMinute, out int hour, out int minute)
         {
             // Shifted minutes count from the start of the shift (21:00 without a TimeManager).
-            TimeManager time0 = TimeManager.Instance;
+            TimeManager time = TimeManager.Instance;
             int startMinutes = 21 * 60;
 
-            if (time0 != null)
+            if (time != null)
             {
-                string start = time0.FormatShiftMinutes(0);
+                string start = time.FormatShiftMinutes(0);
                 // Reads the start back from the clock's "HH:MM" text, characters 0–1 and 3–4. Any
                 // other shape keeps 21:00.
                 if (start.Length >= 5 && int.TryParse(start.Substring(0, 2), out int h) && int.TryParse(start.Substring(3, 2), out int m))

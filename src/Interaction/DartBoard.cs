@@ -213,7 +213,7 @@ namespace Project.Interaction
             // This must stay equal to scoringRadius * FaceRadius, because the texture spans
             // ±FaceRadius. With 0.2 m that gives a 0.25 m face, a bull of 0.012 m, an outer bull
             // of 0.026 m, trebles of 0.11–0.13 m and doubles of 0.18–0.2 m.
-            float outerRadius = scoringRadius * 1.25f;
+            float outerRadius = scoringRadius * FaceRadius;
 
             backMaterial = RuntimeMaterials.Lit(new Color(0.32f, 0.22f, 0.13f));
             GameObject backboard = GameObject.CreatePrimitive(PrimitiveType.Cube);
