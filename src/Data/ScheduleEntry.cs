@@ -72,7 +72,7 @@ namespace Project.Data
         {
             // SwapsAtExit is not serialized and is set only here, so entries authored in the
             // Inspector never swap at exit. Task and encounter types keep their defaults,
-            // WalkInside and NormalArrival.
+            // Feeding and DirectAttack.
             return new ScheduleEntry
             {
                 triggerHour = hour,
