@@ -200,13 +200,13 @@ namespace Project.Checkpoint
 
                 // Built without a material and then given its own unlit one, because every lamp
                 // changes colour independently.
-                var set = Cylinder(parent, "Lamp_" + entry.Title,
+                var lamp = Cylinder(parent, "Lamp_" + entry.Title,
                     OnSlope(dx, LampZ) + worldNormal * 0.003f, surfaceRotation,
                     new Vector3(0.016f, 0.003f, 0.016f), null);
                 var lampMaterial = new Material(unlit);
-                set.GetComponent<Renderer>().sharedMaterial = lampMaterial;
+                lamp.GetComponent<Renderer>().sharedMaterial = lampMaterial;
                 // Lamp colour is the button colour blended 15 % toward white.
-                set.gameObject.AddComponent<DeskConsoleLamp>().Configure(
+                lamp.gameObject.AddComponent<DeskConsoleLamp>().Configure(
                     lampMaterial,
                     Color.Lerp(entry.Color, Color.white, 0.15f),
                     entry.LampOn, entry.LampAttention);

@@ -90,13 +90,13 @@ namespace Project.Core
             GUI.depth = -2000;
 
             // Keep the panel's ~1080p-design proportions on high-resolution screens (4K).
-            float sc = Mathf.Clamp(Screen.height / 1080f, 0.75f, 2f);
+            float scale = Mathf.Clamp(Screen.height / 1080f, 0.75f, 2f);
             Matrix4x4 saved = GUI.matrix;
-            GUI.matrix = Matrix4x4.Scale(new Vector3(sc, sc, 1f));
+            GUI.matrix = Matrix4x4.Scale(new Vector3(scale, scale, 1f));
             // Height is in scaled units. At 4K, 2160 / 2 - 40 = 1040, so the 820 default stays. At
             // 720p the scale clamps to 0.75, giving 720 / 0.75 - 40 = 920. Min means this only
             // ever shrinks the window; it never grows it back.
-            window.height = Mathf.Min(window.height, Screen.height / sc - 40f);
+            window.height = Mathf.Min(window.height, Screen.height / scale - 40f);
 
             // The fixed id must not clash with any other GUI.Window id. Assigning the result back
             // keeps the position after a drag.

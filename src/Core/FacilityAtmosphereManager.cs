@@ -88,18 +88,18 @@ namespace Project.Core
         {
             cachedLights.Clear();
             Light[] allLights = FindObjectsByType<Light>(FindObjectsSortMode.None);
-            foreach (Light l in allLights)
+            foreach (Light sceneLight in allLights)
             {
                 // Directional lights and names containing StatusLight or MuzzleFlash are left out,
                 // so they are never dimmed or recolored. Lights created after Start are never
                 // cached.
-                if (l.type != LightType.Directional && !l.name.Contains("StatusLight") && !l.name.Contains("MuzzleFlash"))
+                if (sceneLight.type != LightType.Directional && !sceneLight.name.Contains("StatusLight") && !sceneLight.name.Contains("MuzzleFlash"))
                 {
                     cachedLights.Add(new OriginalLightData
                     {
-                        light = l,
-                        color = l.color,
-                        intensity = l.intensity
+                        light = sceneLight,
+                        color = sceneLight.color,
+                        intensity = sceneLight.intensity
                     });
                 }
             }
@@ -348,8 +348,8 @@ namespace Project.Core
                 float envelope = Mathf.Sin((time / duration) * Mathf.PI);
                 
                 // Pitch glides down from 45 Hz to 28 Hz over the clip.
-                float pitchOffset = Mathf.Lerp(45f, 28f, (time / duration)); 
-                float growl = Mathf.Sin(2f * Mathf.PI * pitchOffset * time);
+                float frequency = Mathf.Lerp(45f, 28f, (time / duration)); 
+                float growl = Mathf.Sin(2f * Mathf.PI * frequency * time);
                 
                 float noise = (Random.value * 2f - 1f) * 0.08f;
                 

@@ -25,11 +25,11 @@ namespace Project.Core
         static void Create() {
             // The object is hidden and not saved, and DontDestroyOnLoad keeps it across scene
             // loads.
-            var o = new GameObject("GameInput") {
+            var go = new GameObject("GameInput") {
                 hideFlags = HideFlags.HideAndDontSave
             };
-            DontDestroyOnLoad(o);
-            o.AddComponent<Runner>();
+            DontDestroyOnLoad(go);
+            go.AddComponent<Runner>();
             // Unity titreşim akışını geri açar.
             UnityEngine.InputSystem.InputSystem.ResumeHaptics();
         }
@@ -171,46 +171,46 @@ namespace Project.Core
     // ---------------- Buton sorgulama ---------------- //
 
     public static bool Pressed(PadButton button) {
-        var g = Pad;
-        if (g == null) return false;
+        var gamepad = Pad;
+        if (gamepad == null) return false;
         // Triggers are analog, so a press is the frame the value crosses 0.35 upward. Held uses
         // the same threshold.
         if (button == PadButton.LeftTrigger)
-            return g.leftTrigger.ReadValue() >= TriggerThreshold
-                && g.leftTrigger.ReadValueFromPreviousFrame() < TriggerThreshold;
+            return gamepad.leftTrigger.ReadValue() >= TriggerThreshold
+                && gamepad.leftTrigger.ReadValueFromPreviousFrame() < TriggerThreshold;
         if (button == PadButton.RightTrigger)
-            return g.rightTrigger.ReadValue() >= TriggerThreshold
-                && g.rightTrigger.ReadValueFromPreviousFrame() < TriggerThreshold;
-        return Control(g, button).wasPressedThisFrame;
+            return gamepad.rightTrigger.ReadValue() >= TriggerThreshold
+                && gamepad.rightTrigger.ReadValueFromPreviousFrame() < TriggerThreshold;
+        return Control(gamepad, button).wasPressedThisFrame;
     }
 
     public static bool Held(PadButton button) {
-        var g = Pad;
-        if (g == null) return false;
-        if (button == PadButton.LeftTrigger) return g.leftTrigger.ReadValue() >= TriggerThreshold;
-        if (button == PadButton.RightTrigger) return g.rightTrigger.ReadValue() >= TriggerThreshold;
-        return Control(g, button).isPressed;
+        var gamepad = Pad;
+        if (gamepad == null) return false;
+        if (button == PadButton.LeftTrigger) return gamepad.leftTrigger.ReadValue() >= TriggerThreshold;
+        if (button == PadButton.RightTrigger) return gamepad.rightTrigger.ReadValue() >= TriggerThreshold;
+        return Control(gamepad, button).isPressed;
     }
 
     static UnityEngine.InputSystem.Controls.ButtonControl Control(
-        UnityEngine.InputSystem.Gamepad g, PadButton button) {
+        UnityEngine.InputSystem.Gamepad gamepad, PadButton button) {
         switch (button) {
-            case PadButton.South: return g.buttonSouth;
-            case PadButton.East: return g.buttonEast;
-            case PadButton.West: return g.buttonWest;
-            case PadButton.North: return g.buttonNorth;
-            case PadButton.LeftShoulder: return g.leftShoulder;
-            case PadButton.RightShoulder: return g.rightShoulder;
-            case PadButton.LeftStick: return g.leftStickButton;
-            case PadButton.RightStick: return g.rightStickButton;
-            case PadButton.Start: return g.startButton;
-            case PadButton.Select: return g.selectButton;
-            case PadButton.DpadUp: return g.dpad.up;
-            case PadButton.DpadDown: return g.dpad.down;
-            case PadButton.DpadLeft: return g.dpad.left;
+            case PadButton.South: return gamepad.buttonSouth;
+            case PadButton.East: return gamepad.buttonEast;
+            case PadButton.West: return gamepad.buttonWest;
+            case PadButton.North: return gamepad.buttonNorth;
+            case PadButton.LeftShoulder: return gamepad.leftShoulder;
+            case PadButton.RightShoulder: return gamepad.rightShoulder;
+            case PadButton.LeftStick: return gamepad.leftStickButton;
+            case PadButton.RightStick: return gamepad.rightStickButton;
+            case PadButton.Start: return gamepad.startButton;
+            case PadButton.Select: return gamepad.selectButton;
+            case PadButton.DpadUp: return gamepad.dpad.up;
+            case PadButton.DpadDown: return gamepad.dpad.down;
+            case PadButton.DpadLeft: return gamepad.dpad.left;
             // Triggers must not reach here: Pressed and Held handle them first, and this default
             // would map them to dpad.right.
-            default: return g.dpad.right;
+            default: return gamepad.dpad.right;
         }
     }
 
@@ -263,12 +263,12 @@ namespace Project.Core
     static float rumbleUntil;
 
     public static void Rumble(float low, float high, float seconds) {
-        var g = Pad;
+        var gamepad = Pad;
         // There is no rumble unless the pad was used within the last 120 unscaled seconds.
         // lastPadUseTime starts at -999, so there is no rumble before the first pad use.
-        if (g == null || !Project.UI.GameSettings.Vibration
+        if (gamepad == null || !Project.UI.GameSettings.Vibration
             || Time.unscaledTime - lastPadUseTime > 120f) return;
-        g.SetMotorSpeeds(Mathf.Clamp01(low), Mathf.Clamp01(high));
+        gamepad.SetMotorSpeeds(Mathf.Clamp01(low), Mathf.Clamp01(high));
         // Max keeps the later end time, so a short call cannot cut an earlier longer one. Motor
         // speeds still take the latest values.
         rumbleUntil = Mathf.Max(rumbleUntil, Time.unscaledTime + seconds);
@@ -363,14 +363,14 @@ namespace Project.Core
     static Vector2Int navStep, lastNavDirection;
     static float nextNavRepeat;
 
-    static void UpdateNavigation(UnityEngine.InputSystem.Gamepad g, Vector2 leftStick) {
+    static void UpdateNavigation(UnityEngine.InputSystem.Gamepad gamepad, Vector2 leftStick) {
         navStep = Vector2Int.zero;
-        if (g == null) { lastNavDirection = Vector2Int.zero; return; }
+        if (gamepad == null) { lastNavDirection = Vector2Int.zero; return; }
         Vector2Int dir = Vector2Int.zero;
-        bool up = g.dpad.up.isPressed || leftStick.y > 0.6f;
-        bool down = g.dpad.down.isPressed || leftStick.y < -0.6f;
-        bool left = g.dpad.left.isPressed || leftStick.x < -0.6f;
-        bool right = g.dpad.right.isPressed || leftStick.x > 0.6f;
+        bool up = gamepad.dpad.up.isPressed || leftStick.y > 0.6f;
+        bool down = gamepad.dpad.down.isPressed || leftStick.y < -0.6f;
+        bool left = gamepad.dpad.left.isPressed || leftStick.x < -0.6f;
+        bool right = gamepad.dpad.right.isPressed || leftStick.x > 0.6f;
         // Only one axis moves per step, with priority up, down, left, right. Up is y = -1 and down
         // is y = +1.
         if (up) dir.y = -1; else if (down) dir.y = 1;

@@ -344,9 +344,9 @@ namespace Project.Core
             Vector3 basePos = door != null ? door.transform.position : transform.position;
             // Packages fill rows of three, centred on the door: index 0 to 2 sit at x offsets -1,
             // 0 and +1 spacing. Index 4 lands at (0, 0, 0.55) from the door offset.
-            int row = index % 3 - 1;
-            int col = index / 3;
-            Vector3 spot = basePos + doorOffset + new Vector3(row * packageSpacing, 0f, col * packageSpacing);
+            int column = index % 3 - 1;
+            int row = index / 3;
+            Vector3 spot = basePos + doorOffset + new Vector3(column * packageSpacing, 0f, row * packageSpacing);
 
             float groundY = 0f;
             // The ray starts 1.2 above the door's base and looks 5 units down on all layers,

@@ -309,16 +309,16 @@ namespace Project.Core
             ScheduleEntry nextArrival = null;
             // int.MaxValue marks "none found yet". Any real entry compares lower.
             int nextShiftMinutes = int.MaxValue;
-            foreach (var e in activeSchedule.Entries)
+            foreach (var entry in activeSchedule.Entries)
             {
-                if (e == null || e.hasTriggered || e.EventType != ScheduleEventType.NPCArrival) continue;
+                if (entry == null || entry.hasTriggered || entry.EventType != ScheduleEventType.NPCArrival) continue;
                 // Candidates are compared in shift minutes, not clock hour and minute. Strict
                 // less-than keeps the first listed entry when two share the same minute.
-                int m = timeManager.ToShiftMinutes(e.TriggerHour, e.TriggerMinute);
-                if (m < nextShiftMinutes)
+                int shiftMinutes = timeManager.ToShiftMinutes(entry.TriggerHour, entry.TriggerMinute);
+                if (shiftMinutes < nextShiftMinutes)
                 {
-                    nextShiftMinutes = m;
-                    nextArrival = e;
+                    nextShiftMinutes = shiftMinutes;
+                    nextArrival = entry;
                 }
             }
 

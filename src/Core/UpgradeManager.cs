@@ -416,11 +416,11 @@ namespace Project.Core
                 // The first 0.15 s is 880 Hz, and the rest is 1320 Hz.
                 float freq = t < 0.15f ? 880f : 1320f; // ascending dyad
                 // The 0.4 peak times the 0.8 PlayOneShot volume keeps output at or below 0.32.
-                float phase = Mathf.Sin(2 * Mathf.PI * freq * t) * 0.4f;
+                float tone = Mathf.Sin(2 * Mathf.PI * freq * t) * 0.4f;
                 // The modulo restarts the decay every 0.15 s, at 0.15 s and again at 0.30 s. Each
                 // segment falls to about e^-2.4 ≈ 0.09 of its peak.
                 float envelope = Mathf.Exp(-(t % 0.15f) * 16f);
-                samples[i] = phase * envelope;
+                samples[i] = tone * envelope;
             }
 
             // One channel, not streamed. SetData must follow with the full sample buffer.

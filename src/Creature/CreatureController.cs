@@ -722,17 +722,17 @@ namespace Project.Creature
                 patrolPauseUntil = Time.time + 1.5f;
                 return;
             }
-            bool lookedOut = goalIsLurkSpot;
+            bool wasLurkSpot = goalIsLurkSpot;
             patrolGoal = null;
             goalIsForcedAmbush = false;
             goalIsLurkSpot = false;
-            lurkFacePoint = lookedOut ? pendingLurkFace : null;
+            lurkFacePoint = wasLurkSpot ? pendingLurkFace : null;
 
-            DoorAmbushTrigger lurkDoor = lookedOut ? pendingLurkTrigger : null;
+            DoorAmbushTrigger lurkDoor = wasLurkSpot ? pendingLurkTrigger : null;
             pendingLurkFace = null;
             pendingLurkTrigger = null;
 
-            if (lookedOut)
+            if (wasLurkSpot)
             {
                 // A scheduled ambush (GoLurkAt) uses ambushSeconds, an ambusher uses
                 // ambusherLurkSeconds, and anyone else uses lurkSeconds. In each case x is the
@@ -1025,8 +1025,8 @@ namespace Project.Creature
                 // An exact match wins at once. Otherwise the nearest door strictly within
                 // maxDistance is used, and null is returned if none is that close.
                 if (trigger.AmbushPoint == point) return trigger;
-                float d = Vector3.Distance(trigger.AmbushPoint.position, point.position);
-                if (d < bestDist) { bestDist = d; best = trigger; }
+                float dist = Vector3.Distance(trigger.AmbushPoint.position, point.position);
+                if (dist < bestDist) { bestDist = dist; best = trigger; }
             }
             return best;
         }
@@ -1431,8 +1431,8 @@ namespace Project.Creature
                 RotateTowards(destination);
                 // Without a NavMesh agent, the creature slides straight toward the target at its
                 // current height and ignores walls.
-                Vector3 step = new Vector3(destination.x, transform.position.y, destination.z);
-                transform.position = Vector3.MoveTowards(transform.position, step, speed * Time.deltaTime);
+                Vector3 flatDestination = new Vector3(destination.x, transform.position.y, destination.z);
+                transform.position = Vector3.MoveTowards(transform.position, flatDestination, speed * Time.deltaTime);
             }
         }
 

@@ -213,8 +213,8 @@ namespace Project.Creature
 
             // Every spawned creature reports its neutralization here. Callers raise
             // looseSkinwalkers themselves, and only after a successful spawn.
-            GameObject emm = Instantiate(creaturePrefab, position, rotation);
-            var ctrl = emm.GetComponent<CreatureController>();
+            GameObject spawned = Instantiate(creaturePrefab, position, rotation);
+            var ctrl = spawned.GetComponent<CreatureController>();
             if (ctrl != null)
             {
                 ctrl.OnNeutralized += HandleLooseNeutralized;

@@ -309,33 +309,33 @@ namespace Project.Environment
             }
         }
 
-        private float BaseIntensity(Light l)
+        private float BaseIntensity(Light light)
         {
             // A light with no captured base falls back to its current value.
-            if (!baseIntensities.TryGetValue(l, out float b)) return l.intensity;
-            return b;
+            if (!baseIntensities.TryGetValue(light, out float baseIntensity)) return light.intensity;
+            return baseIntensity;
         }
 
-        private Color BaseColor(Light l)
+        private Color BaseColor(Light light)
         {
-            if (!baseColors.TryGetValue(l, out Color b)) return l.color;
-            return b;
+            if (!baseColors.TryGetValue(light, out Color baseColor)) return light.color;
+            return baseColor;
         }
 
         // Failure look = lights do NOT go out (a dark base is unplayable); they stay ON, dimmed and
         // tinted blood-red, so the player can still see. progress 0..1.
         private void ApplyFailureLook(float progress)
         {
-            foreach (Light l in normalFacilityLights)
+            foreach (Light light in normalFacilityLights)
             {
-                if (l == null) continue;
-                Color normalFluorescentColor = BaseColor(l);
+                if (light == null) continue;
+                Color normalFluorescentColor = BaseColor(light);
                 // Every light that isn't switched off is re-enabled.
-                l.enabled = !switchedOffLights.Contains(l);
+                light.enabled = !switchedOffLights.Contains(light);
                 // With the defaults, a light with base 2.0 at progress 1 gets 2.0 × 1 × 0.75 =
                 // 1.5. Its color moves 85% of the way toward emergencyColor.
-                l.intensity = BaseIntensity(l) * normalIntensityMultiplier * Mathf.Lerp(1f, failureIntensityFactor, progress);
-                l.color = Color.Lerp(normalFluorescentColor, Color.Lerp(normalFluorescentColor, emergencyColor, failureRedTint), progress);
+                light.intensity = BaseIntensity(light) * normalIntensityMultiplier * Mathf.Lerp(1f, failureIntensityFactor, progress);
+                light.color = Color.Lerp(normalFluorescentColor, Color.Lerp(normalFluorescentColor, emergencyColor, failureRedTint), progress);
             }
         }
 

@@ -261,11 +261,11 @@ namespace Project.Interaction
             // DeltaAngle handles wrap-around. Going from 359° to 1° gives +2, not -358.
             float playerYawDelta = Mathf.DeltaAngle(lastPlayerYaw, currentYaw);
             lastPlayerYaw = currentYaw;
-            float step = Mathf.MoveTowards(alignRemaining, 0f, alignSpeed * Time.deltaTime);
+            float nextRemaining = Mathf.MoveTowards(alignRemaining, 0f, alignSpeed * Time.deltaTime);
             // The remaining alignment step is added to the player's turn, so both are applied as
             // one rotation about the pivot captured when sitting down.
-            playerYawDelta += alignRemaining - step;
-            alignRemaining = step;
+            playerYawDelta += alignRemaining - nextRemaining;
+            alignRemaining = nextRemaining;
             if (Mathf.Abs(playerYawDelta) > 0.001f)
                 transform.RotateAround(pivot, Vector3.up, playerYawDelta);
 

@@ -168,15 +168,15 @@ namespace Project.Interaction
             // Read before the placeholder is deactivated below, since a disabled collider reports
             // empty bounds. Without a collider the scale is used as the size, which fits a unit
             // cube.
-            Bounds b = anchor.GetComponent<Collider>() != null
+            Bounds placeholderBounds = anchor.GetComponent<Collider>() != null
                 ? anchor.GetComponent<Collider>().bounds
                 : new Bounds(anchor.transform.position, anchor.transform.lossyScale);
-            float floorY = b.min.y;
+            float floorY = placeholderBounds.min.y;
 
             // Gather supply items placed around the placeholder, keeping the
             // starting stock, topping up per type, then building a fresh rack.
             List<WorldItem> found = new List<WorldItem>();
-            Bounds near = b;
+            Bounds near = placeholderBounds;
             // Expand grows the total size, so this reaches 0.15 m past each side and 1 m above and
             // below.
             near.Expand(new Vector3(0.3f, 2.0f, 0.3f));
@@ -196,7 +196,7 @@ namespace Project.Interaction
             GameObject rack = new GameObject("Booth_MetalShelving");
             // Origin is on the floor, the back face is flush with the placeholder's +X side, and
             // the rack is centred along Z.
-            rack.transform.position = new Vector3(b.max.x - Depth * 0.5f, floorY, b.center.z);
+            rack.transform.position = new Vector3(placeholderBounds.max.x - Depth * 0.5f, floorY, placeholderBounds.center.z);
 
             Material metal = new Material(
                 Shader.Find("Universal Render Pipeline/Lit") ?? Shader.Find("Standard"));

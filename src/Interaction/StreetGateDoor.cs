@@ -69,12 +69,12 @@ namespace Project.Interaction
             }
 
             // The blocker is found by name among this gate's siblings.
-            var gates = transform.parent != null
+            var blocker = transform.parent != null
                 ? transform.parent.Find("Gate_PlayerBlocker")
                 : null;
-            if (gates != null)
+            if (blocker != null)
             {
-                results.AddRange(gates.GetComponentsInChildren<Collider>(true));
+                results.AddRange(blocker.GetComponentsInChildren<Collider>(true));
             }
         }
 

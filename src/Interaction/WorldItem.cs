@@ -138,8 +138,8 @@ namespace Project.Interaction
                 float noise = (Random.value * 2.0f - 1.0f) * 0.2f;
 
                 // Decays to about 2% by the end (e^−3.84); the peak is at most 0.36.
-                float exponent = Mathf.Exp(-t * 24f);
-                data[i] = (tone + noise) * exponent * 0.6f;
+                float envelope = Mathf.Exp(-t * 24f);
+                data[i] = (tone + noise) * envelope * 0.6f;
             }
 
             var clip = AudioClip.Create("ItemPickup", samples, 1, sampleRate, false);

@@ -191,31 +191,31 @@ namespace Project.Level
             // The world position is set after parenting, so each light lands at its stated point
             // even if the light root was moved.
             GameObject go = new GameObject(name); go.transform.SetParent(parent, false); go.transform.position = pos;
-            Light l = go.AddComponent<Light>(); l.type = LightType.Point; l.color = color;
-            l.range = range; l.intensity = intensity; l.shadows = LightShadows.None;
+            Light light = go.AddComponent<Light>(); light.type = LightType.Point; light.color = color;
+            light.range = range; light.intensity = intensity; light.shadows = LightShadows.None;
             return go;
         }
 
         private static GameObject CreateSpotLight(Transform parent, string name, Vector3 pos, Vector3 forward, Color color, float range, float spotAngle, float intensity)
         {
             GameObject go = new GameObject(name); go.transform.SetParent(parent, false); go.transform.position = pos; go.transform.rotation = Quaternion.LookRotation(forward);
-            Light l = go.AddComponent<Light>(); l.type = LightType.Spot; l.color = color;
-            l.range = range; l.spotAngle = spotAngle; l.intensity = intensity; l.shadows = LightShadows.None;
+            Light light = go.AddComponent<Light>(); light.type = LightType.Spot; light.color = color;
+            light.range = range; light.spotAngle = spotAngle; light.intensity = intensity; light.shadows = LightShadows.None;
             return go;
         }
 
         // Switches a URP Lit or Standard material to alpha-blended rendering so its colour alpha is used.
-        private static void ConfigureAlphaBlended(Material m)
+        private static void ConfigureAlphaBlended(Material material)
         {
-            m.SetFloat("_Surface", 1f);
-            m.SetFloat("_Mode", 2f);
-            m.SetOverrideTag("RenderType", "Transparent");
-            m.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
-            m.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
-            m.SetInt("_ZWrite", 0);
-            m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
-            m.EnableKeyword("_ALPHABLEND_ON");
-            m.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
+            material.SetFloat("_Surface", 1f);
+            material.SetFloat("_Mode", 2f);
+            material.SetOverrideTag("RenderType", "Transparent");
+            material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+            material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+            material.SetInt("_ZWrite", 0);
+            material.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
+            material.EnableKeyword("_ALPHABLEND_ON");
+            material.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
         }
     }
 }

@@ -520,10 +520,10 @@ namespace Project.Level
 
                 Quaternion stepRot = Quaternion.Euler(0, -angle, 0);
                 var vis = CreateBox(spiralRoot.transform, $"SpiralStep_{i + 1}", stepPos, new Vector3(radius * 0.85f, 0.18f, 0.85f), stepRot, floorMat);
-                var c = vis.GetComponent<Collider>();
+                var stepCollider = vis.GetComponent<Collider>();
                 // Step colliders are switched off so the player walks on the smooth ramp segments
                 // below instead of catching on 0.18-high step edges.
-                if (c != null) c.enabled = false;
+                if (stepCollider != null) stepCollider.enabled = false;
             }
 
             // 2. Oyuncu yürüyüşü için segmentli helisel rampa collider'ları
@@ -715,18 +715,18 @@ namespace Project.Level
             // blocks movement unless a caller disables it. The cube is one unit per side, so
             // localScale equals world size while parents stay unscaled. Position and rotation are
             // given relative to this builder and set after parenting.
-            GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            g.name = name;
-            g.transform.SetParent(parent, false);
-            g.transform.position = transform.TransformPoint(pos);
-            g.transform.rotation = transform.rotation * rot;
-            g.transform.localScale = size;
+            GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            go.name = name;
+            go.transform.SetParent(parent, false);
+            go.transform.position = transform.TransformPoint(pos);
+            go.transform.rotation = transform.rotation * rot;
+            go.transform.localScale = size;
             if (mat != null)
             {
-                var r = g.GetComponent<Renderer>();
-                if (r != null) r.material = mat;
+                var renderer = go.GetComponent<Renderer>();
+                if (renderer != null) renderer.material = mat;
             }
-            return g;
+            return go;
         }
 
         private GameObject CreateCylinder(Transform parent, string name, Vector3 pos, Vector3 size, Quaternion rot, Material mat)
@@ -734,18 +734,18 @@ namespace Project.Level
             // Unity's cylinder primitive is 1 unit wide and 2 units tall, so the Y scale is half
             // the height: a bar scaled 1.3 stands 2.6 tall. It carries a CapsuleCollider rather
             // than a box.
-            GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-            g.name = name;
-            g.transform.SetParent(parent, false);
-            g.transform.position = transform.TransformPoint(pos);
-            g.transform.rotation = transform.rotation * rot;
-            g.transform.localScale = size;
+            GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+            go.name = name;
+            go.transform.SetParent(parent, false);
+            go.transform.position = transform.TransformPoint(pos);
+            go.transform.rotation = transform.rotation * rot;
+            go.transform.localScale = size;
             if (mat != null)
             {
-                var r = g.GetComponent<Renderer>();
-                if (r != null) r.material = mat;
+                var renderer = go.GetComponent<Renderer>();
+                if (renderer != null) renderer.material = mat;
             }
-            return g;
+            return go;
         }
 
         private GameObject CreateCylinder(Transform parent, string name, Vector3 pos, Vector3 size, Material mat)

@@ -141,11 +141,11 @@ namespace Project.Player
                 // Resting path: remove the positional offset and reset yaw and roll.
                 ClearOffset();
 
-                Vector3 e = transform.localEulerAngles;
+                Vector3 euler = transform.localEulerAngles;
                 // Pitch is kept; the small threshold skips rewriting an already level rotation.
-                if (Mathf.Abs(e.z) > 0.001f || Mathf.Abs(e.y) > 0.001f)
+                if (Mathf.Abs(euler.z) > 0.001f || Mathf.Abs(euler.y) > 0.001f)
                 {
-                    transform.localEulerAngles = new Vector3(e.x, 0f, 0f);
+                    transform.localEulerAngles = new Vector3(euler.x, 0f, 0f);
                 }
             }
         }

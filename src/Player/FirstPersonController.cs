@@ -771,9 +771,9 @@ namespace Project.Player
 
             // The backward multiplier applies only when moving backward. Strafing always carries
             // the strafe multiplier, diagonals included.
-            float forwardSpeed = moveDirection.y < 0f ? backwardSpeedMultiplier : 1f;
+            float forwardMultiplier = moveDirection.y < 0f ? backwardSpeedMultiplier : 1f;
             Vector3 desiredVelocity = transform.right * (moveDirection.x * strafeSpeedMultiplier * baseSpeed)
-                + transform.forward * (moveDirection.y * forwardSpeed * baseSpeed);
+                + transform.forward * (moveDirection.y * forwardMultiplier * baseSpeed);
 
             // Accelerate toward the desired velocity rather than snapping to it, and
             // decelerate the same way. Airborne input only nudges direction, so a jump

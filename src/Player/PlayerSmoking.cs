@@ -392,25 +392,25 @@ namespace Project.Player
 
         private Transform Cylinder(string name, Vector3 localPosition, float length, Shader shader, Color color)
         {
-            GameObject obj = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-            obj.name = name;
-            Destroy(obj.GetComponent<Collider>());
-            obj.transform.SetParent(hand, false);
-            obj.transform.localPosition = localPosition;
+            GameObject cylinder = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+            cylinder.name = name;
+            Destroy(cylinder.GetComponent<Collider>());
+            cylinder.transform.SetParent(hand, false);
+            cylinder.transform.localPosition = localPosition;
             // The cylinder's long axis (local Y) is turned onto the rig's Z. The filter, paper and
             // tip are all laid out along Z.
-            obj.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
-            obj.transform.localScale = new Vector3(Thickness, length * 0.5f, Thickness);
+            cylinder.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+            cylinder.transform.localScale = new Vector3(Thickness, length * 0.5f, Thickness);
 
             Material material = new Material(shader);
             if (material.HasProperty("_BaseColor"))
                 material.SetColor("_BaseColor", color);
             if (material.HasProperty("_Color"))
                 material.SetColor("_Color", color);
-            Renderer renderer = obj.GetComponent<Renderer>();
+            Renderer renderer = cylinder.GetComponent<Renderer>();
             renderer.sharedMaterial = material;
             renderer.shadowCastingMode = ShadowCastingMode.Off;
-            return obj.transform;
+            return cylinder.transform;
         }
 
         private void BuildSmoke()
@@ -444,9 +444,9 @@ namespace Project.Player
 
             // The system has no parent. Exhale moves it in front of the camera before each burst.
             exhaleSmoke = CreateSmokeSystem("ExhaleSmoke", null, 1.8f, 0.05f, 0.5f, 0.28f, 0.2f);
-            var stop = exhaleSmoke.emission;
+            var exhaleEmission = exhaleSmoke.emission;
             // A zero rate means this system only emits through the Emit(22) bursts in Exhale.
-            stop.rateOverTime = 0f;
+            exhaleEmission.rateOverTime = 0f;
             var shape = exhaleSmoke.shape;
             shape.shapeType = ParticleSystemShapeType.Cone;
             shape.angle = 16f;
@@ -458,11 +458,11 @@ namespace Project.Player
 
         private ParticleSystem CreateSmokeSystem(string name, Transform parent, float lifetime, float startSize, float endSize, float speed, float alpha)
         {
-            GameObject obj = new GameObject(name);
+            GameObject smokeObject = new GameObject(name);
             if (parent != null)
-                obj.transform.SetParent(parent, false);
+                smokeObject.transform.SetParent(parent, false);
 
-            ParticleSystem system = obj.AddComponent<ParticleSystem>();
+            ParticleSystem system = smokeObject.AddComponent<ParticleSystem>();
             // A newly added ParticleSystem plays by default. It is stopped and cleared so nothing
             // emits until Play or Emit is called.
             system.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
@@ -507,7 +507,7 @@ namespace Project.Player
                 new[] { new GradientAlphaKey(0f, 0f), new GradientAlphaKey(1f, 0.15f), new GradientAlphaKey(0f, 1f) });
             color.color = gradient;
 
-            ParticleSystemRenderer renderer = obj.GetComponent<ParticleSystemRenderer>();
+            ParticleSystemRenderer renderer = smokeObject.GetComponent<ParticleSystemRenderer>();
             renderer.sharedMaterial = smokeMaterial;
             renderer.renderMode = ParticleSystemRenderMode.Billboard;
             return system;

@@ -344,9 +344,9 @@ namespace Project.Player
             for (int i = 0; i < count; i++)
             {
                 float t = (float)i / sampleRate;
-                float f = Mathf.Lerp(1400f, 2400f, t / duration);
+                float frequency = Mathf.Lerp(1400f, 2400f, t / duration);
                 float envelope = Mathf.Sin((t / duration) * Mathf.PI);
-                samples[i] = Mathf.Sin(2 * Mathf.PI * f * t) * envelope * 0.5f;
+                samples[i] = Mathf.Sin(2 * Mathf.PI * frequency * t) * envelope * 0.5f;
             }
 
             AudioClip clip = AudioClip.Create("UV_ReactionChirp", count, 1, sampleRate, false);

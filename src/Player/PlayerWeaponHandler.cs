@@ -213,13 +213,13 @@ namespace Project.Player
             CameraShake.Instance?.AddTrauma(fireShakeTrauma);
 
             // Ateş efektleri; dönen nokta namlu ışığının konumu olur
-            Vector3? ejectPoint = effects != null ? effects.PlayFire() : (Vector3?)null;
+            Vector3? muzzlePoint = effects != null ? effects.PlayFire() : (Vector3?)null;
 
             // Retro Flash lighting trigger
             if (muzzleFlashLight != null)
             {
                 // Lambayı efekt noktasına taşı
-                if (ejectPoint.HasValue) muzzleFlashLight.transform.position = ejectPoint.Value;
+                if (muzzlePoint.HasValue) muzzleFlashLight.transform.position = muzzlePoint.Value;
                 // The light keeps this new position after the flash. Each shot starts its own
                 // routine, and the first to finish turns the light off.
                 StartCoroutine(MuzzleFlashRoutine());

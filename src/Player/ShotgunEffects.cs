@@ -183,11 +183,11 @@ namespace Project.Player
                 if (pump == null || playerCamera == null) yield break;
                 // Min clamps the last step so the stroke ends exactly at `to`.
                 t = Mathf.Min(1f, t + Time.deltaTime / Mathf.Max(0.01f, seconds));
-                float v = Mathf.Lerp(from, to, Mathf.SmoothStep(0f, 1f, t));
+                float travelFraction = Mathf.Lerp(from, to, Mathf.SmoothStep(0f, 1f, t));
                 // The travel runs along the camera's backward axis in world space.
                 // InverseTransformVector includes the parent's scale, so pumpTravel stays in world
                 // metres: with a parent scale of 0.5, 0.075 m becomes a local offset of 0.15.
-                Vector3 worldBack = -playerCamera.transform.forward * (pumpTravel * v);
+                Vector3 worldBack = -playerCamera.transform.forward * (pumpTravel * travelFraction);
                 Vector3 localBack = pump.parent != null ? pump.parent.InverseTransformVector(worldBack) : worldBack;
                 pump.localPosition = pumpRestPosition + localBack;
                 yield return null;
@@ -200,9 +200,9 @@ namespace Project.Player
         {
             if (playerCamera == null || visual == null) return;
             Transform cam = playerCamera.transform;
-            Bounds vb = VisualBounds(visual);
+            Bounds visualBounds = VisualBounds(visual);
 
-            Vector3 spawn = vb.center + cam.right * 0.05f + cam.up * 0.03f - cam.forward * 0.05f;
+            Vector3 spawn = visualBounds.center + cam.right * 0.05f + cam.up * 0.03f - cam.forward * 0.05f;
             GameObject shell = new GameObject("ShotgunShell");
             // The 90° roll about the view axis lays the cylinder's Y (length) axis sideways across
             // the view.

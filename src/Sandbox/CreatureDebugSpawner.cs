@@ -68,10 +68,10 @@ namespace Project.Sandbox
             Vector3 pos = directSpawnPoint != null ? directSpawnPoint.position : Vector3.forward * 4f;
             Quaternion rot = directSpawnPoint != null ? directSpawnPoint.rotation : Quaternion.identity;
 
-            GameObject obj = Instantiate(creaturePrefab, pos, rot);
+            GameObject creatureObj = Instantiate(creaturePrefab, pos, rot);
             
             // Try to instantly trigger chase if controller is attached
-            CreatureController cc = obj.GetComponent<CreatureController>();
+            CreatureController cc = creatureObj.GetComponent<CreatureController>();
             // A prefab lacking CreatureController still spawns, just without a forced chase.
             if (cc != null)
                 cc.ForceChase();

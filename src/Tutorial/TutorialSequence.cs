@@ -380,9 +380,9 @@ namespace Project.Tutorial
             {
                 // The saved pose is local to the camera's parent, so it is turned into world space
                 // here, for the eased move to aim at.
-                var player = cameraTransform.parent;
-                var eye = player != null ? player.TransformPoint(savedCameraLocalPosition) : savedCameraLocalPosition;
-                var look = player != null ? player.rotation * savedCameraLocalRotation : savedCameraLocalRotation;
+                var cameraParent = cameraTransform.parent;
+                var eye = cameraParent != null ? cameraParent.TransformPoint(savedCameraLocalPosition) : savedCameraLocalPosition;
+                var look = cameraParent != null ? cameraParent.rotation * savedCameraLocalRotation : savedCameraLocalRotation;
                 if (skipped)
                 {
                     cameraTransform.SetPositionAndRotation(eye, look);
@@ -755,9 +755,9 @@ namespace Project.Tutorial
                 var targetRotation = Quaternion.LookRotation(look - position);
                 // Over the first 0.9 s the camera blends from wherever it was into the path, so a
                 // new line never jumps the view.
-                var fade = Mathf.Clamp01(elapsed / 0.9f);
-                fade = fade * fade * (3f - 2f * fade);
-                cameraTransform.SetPositionAndRotation(Vector3.Lerp(startPosition, position, fade), Quaternion.Slerp(startRotation, targetRotation, fade));
+                var blend = Mathf.Clamp01(elapsed / 0.9f);
+                blend = blend * blend * (3f - 2f * blend);
+                cameraTransform.SetPositionAndRotation(Vector3.Lerp(startPosition, position, blend), Quaternion.Slerp(startRotation, targetRotation, blend));
                 yield return null;
             }
         }

@@ -583,8 +583,8 @@ namespace Project.UI
                     // The superellipse term |x|⁴ + |y|⁴ stays near 0 in the middle and reaches 1
                     // at the edges. At nx = 0.5 it is 0.0625, giving alpha ≈ 0.007, while the
                     // edges and corners reach 0.6.
-                    float qvec = Mathf.Clamp01(Mathf.Pow(Mathf.Abs(nx), 4f) + Mathf.Pow(Mathf.Abs(ny), 4f));
-                    vignetteTexture.SetPixel(x, y, new Color(0f, 0f, 0f, Mathf.SmoothStep(0f, 0.6f, qvec)));
+                    float dist = Mathf.Clamp01(Mathf.Pow(Mathf.Abs(nx), 4f) + Mathf.Pow(Mathf.Abs(ny), 4f));
+                    vignetteTexture.SetPixel(x, y, new Color(0f, 0f, 0f, Mathf.SmoothStep(0f, 0.6f, dist)));
                 }
             }
             vignetteTexture.Apply();
@@ -946,12 +946,12 @@ namespace Project.UI
         {
             // True while the boot overlay is more than half opaque. It blocks tab switching and
             // activation but not focus movement.
-            bool cutsceneFrame = bootOverlay != null && bootOverlay.alpha > 0.5f;
+            bool bootBlocking = bootOverlay != null && bootOverlay.alpha > 0.5f;
 
             int tabDelta = GameInput.Pressed(GameInput.PadButton.LeftShoulder)
                 ? -1
                 : GameInput.Pressed(GameInput.PadButton.RightShoulder) ? 1 : 0;
-            if (tabDelta != 0 && !cutsceneFrame)
+            if (tabDelta != 0 && !bootBlocking)
             {
                 int count = tabContentPanels.Length;
                 // Wraps in both directions: from tab 0 with −1 and 6 tabs, ((0 − 1) % 6 + 6) % 6 =
@@ -988,7 +988,7 @@ namespace Project.UI
                 ApplyButtonVisual(button);
             }
 
-            if (!cutsceneFrame && padFocus != null && GameInput.ClickPressed)
+            if (!bootBlocking && padFocus != null && GameInput.ClickPressed)
             {
                 PlayClickSound();
                 padFocus.OnClick?.Invoke();

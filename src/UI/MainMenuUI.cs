@@ -344,10 +344,10 @@ namespace Project.UI
             // Sample count, not a sample rate: 44100 samples at 22050 Hz make a 2 s loop. In 2 s
             // the 60 Hz and 120 Hz tones finish whole cycles (120 and 240), so the sine part joins
             // without a click at the seam.
-            int rate = 44100;
-            var clip = new float[rate];
+            int sampleCount = 44100;
+            var samples = new float[sampleCount];
             float noise = 0f;
-            for (int i = 0; i < rate; i++)
+            for (int i = 0; i < sampleCount; i++)
             {
                 // Divides by the same 22050 Hz rate passed to AudioClip.Create; if the two differ,
                 // the hum plays at the wrong pitch.
@@ -355,13 +355,13 @@ namespace Project.UI
                 // Moving 5% toward fresh random noise each sample smooths the static into a low
                 // rumble. Peak amplitude stays within 0.05 + 0.025 + 0.04 = 0.115.
                 noise = Mathf.Lerp(noise, Random.value * 2f - 1f, 0.05f);
-                clip[i] = Mathf.Sin(2f * Mathf.PI * 60f * t) * 0.05f
+                samples[i] = Mathf.Sin(2f * Mathf.PI * 60f * t) * 0.05f
                           + Mathf.Sin(2f * Mathf.PI * 120f * t) * 0.025f
                           + noise * 0.04f;
             }
 
-            var loop = AudioClip.Create("BoothHum", rate, 1, 22050, false);
-            loop.SetData(clip, 0);
+            var loop = AudioClip.Create("BoothHum", sampleCount, 1, 22050, false);
+            loop.SetData(samples, 0);
             var source = gameObject.AddComponent<AudioSource>();
             source.clip = loop;
             source.loop = true;

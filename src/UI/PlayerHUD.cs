@@ -403,21 +403,21 @@ namespace Project.UI
         {
             int h = rows.Length;
             int w = rows[0].Length;
-            Texture2D t = new Texture2D(w, h, TextureFormat.RGBA32, false);
-            t.filterMode = FilterMode.Point;
-            t.wrapMode = TextureWrapMode.Clamp;
+            Texture2D texture = new Texture2D(w, h, TextureFormat.RGBA32, false);
+            texture.filterMode = FilterMode.Point;
+            texture.wrapMode = TextureWrapMode.Clamp;
             for (int y = 0; y < h; y++)
             {
                 for (int x = 0; x < w; x++)
                 {
                     // Rows are listed top to bottom, but texture row 0 is the bottom, so row y is
                     // written to h - 1 - y. Without the flip every icon draws upside down.
-                    t.SetPixel(x, h - 1 - y, rows[y][x] == '#' ? Color.white : Color.clear);
+                    texture.SetPixel(x, h - 1 - y, rows[y][x] == '#' ? Color.white : Color.clear);
                 }
             }
 
-            t.Apply();
-            return t;
+            texture.Apply();
+            return texture;
         }
 
         private static Texture2D CreateSoftVignetteTexture(int size)
