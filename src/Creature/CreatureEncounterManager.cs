@@ -445,14 +445,7 @@ namespace Project.Creature
             if (securityDoor != null && !securityDoor.IsOpen && !securityDoor.IsLocked)
                 securityDoor.SetDoorState(true);
 
-            Transform inside = checkpoint != null ? checkpoint.InsideWaypoint : null;
-            if (inside != null)
-            {
-                creature.OnReachedRestrictedArea += HandleCreatureReachedRestrictedArea;
-                creature.BeginInfiltration(inside);
-            }
-            else
-                creature.StartRoaming();
+            InfiltrateOrRoam(creature, checkpoint != null ? checkpoint.InsideWaypoint : null);
 
             Debug.LogWarning("<color=#ff2222><b>[LINE AMBUSH] Siradaki Skinwalker onundekini oldurup tesise girdi.</b></color>");
         }
@@ -628,10 +621,16 @@ namespace Project.Creature
                 return;
 
             looseSkinwalkers++;
-            if (restrictedAreaPoint != null)
+            InfiltrateOrRoam(creature, restrictedAreaPoint);
+        }
+
+        // The creature heads for the restricted area and reports reaching it; without one it roams.
+        private void InfiltrateOrRoam(CreatureController creature, Transform restrictedArea)
+        {
+            if (restrictedArea != null)
             {
                 creature.OnReachedRestrictedArea += HandleCreatureReachedRestrictedArea;
-                creature.BeginInfiltration(restrictedAreaPoint);
+                creature.BeginInfiltration(restrictedArea);
             }
             else
                 creature.StartRoaming();
