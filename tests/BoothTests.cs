@@ -5,6 +5,7 @@ using Project.Data;
 using Project.Interaction;
 using Project.Inventory;
 using Project.NPC;
+using Project.Player;
 using Project.UV;
 using UnityEngine;
 using UnityEngine.UI;
@@ -130,6 +131,19 @@ namespace Project.Tests
             Seconds(0.5f);
             Assert.False(SecurityTerminal.IsAnyAccessing);
             Assert.DoesNotContain("SHIFT LOG", HostInput.DescribeScreen());
+        }
+
+        [Fact]
+        public void ACutsceneOpeningAnOpenTerminalStillLetsItsLogOutFreeThePlayer()
+        {
+            Night();
+            LogIn();
+            FirstPersonController player = Object.FindAnyObjectByType<FirstPersonController>();
+            Assert.True(player.IsMovementLocked);
+            SecurityTerminal.ActiveTerminal.OpenForCutscene();
+            Tap(KeyCode.Escape);
+            Assert.False(SecurityTerminal.IsAnyAccessing);
+            Assert.False(player.IsMovementLocked);
         }
 
         [Fact]

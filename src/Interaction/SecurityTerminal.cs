@@ -70,9 +70,9 @@ namespace Project.Interaction
         public void OpenForCutscene()
         {
             // A cutscene opening never locks player movement.
-            cachedPlayerController = null;
             if (!isAccessing)
             {
+                cachedPlayerController = null;
                 OpenTerminal();
             }
         }
